@@ -1,0 +1,13 @@
+using Microsoft.Xna.Framework;
+using DRARAVAN;
+using DRARAVAN.Drawing;
+
+namespace DRARAVAN.Games.AvatarSnowballFight.GameModes
+{
+    /// <summary>
+    /// Adds nothing to GameMode; every rule comes from the base class.
+    /// </summary>
+    public class TeamDeathMatchGameMode : GameMode
+    {
+    }
+}
