@@ -914,9 +914,6 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     {
                         maxPoints = p.Points;
                         highScorePlayer = p;
-                        // Stars are turned on for each new leader as the loop runs, so an earlier
-                        // leader also keeps stars until StartRound clears them.
-                        highScorePlayer.ShowStars(true);
                     }
                 }
             }
@@ -985,6 +982,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             else
             {
                 SoundManager.Instance.PlayInstance("Applause");
+                highScorePlayer.ShowStars(true);
                 _gameScreen.Scene.ActiveCamera = highScorePlayer.CameraFront;
             }
             RemoveGameItems();
@@ -1034,8 +1032,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                 if (_netPlayers.TryGetValue(g, out porOut))
                 {
                     porOut.ShowStars(false);
-                    // This zeroes the local points again on each pass, not porOut's points.
-                    _player.Points = 0;
+                    porOut.Points = 0;
                     porOut.Stats.Kills = 0;
                     porOut.ClearPowerUps();
                     if (!this._gameScreen.Scene.Children.Contains(porOut))
@@ -1506,7 +1503,6 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
         protected override void LoadingDraw(GameTime gameTime)
         {
-            timeToLoad -= gameTime.ElapsedGameTime;
             if (timeToLoad < TimeSpan.Zero)
             {
                 timeToLoad = TimeSpan.Zero;
@@ -1534,8 +1530,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             left = 650 * scale;
             DrawingTools.DrawOutlinedText(SpriteBatch, _UIFont, text, new Vector2(left, height), Color.Red, Color.Black, 3);
 
-            // Progress runs from 0 to 1 over the fixed 15 seconds, not with the real load. The
-            // timer drops in both LoadingUpdate and LoadingDraw, so it fills about twice as fast.
+            // Progress runs from 0 to 1 over the fixed 15 seconds, not with the real load.
             float progress = 1.0f-(float)(timeToLoad.TotalSeconds) / loadTime;
 
             DrawCandyCaneProgress(SpriteBatch, new Rectangle((int)left, (int)height + _UIFont.LineSpacing, (int)textSize.X, (int)textSize.Y), progress);
@@ -2407,13 +2402,13 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                 SnowballPlayerStats stats = new SnowballPlayerStats();
                 stats.Load(reader);
 
-                _player.Gun.SetupGun();
                 ASFHighScoreManager hScore = new ASFHighScoreManager();
                 hScore.Load(reader);
                 // Both are assigned only after both parts parsed, so a file cut short changes
                 // nothing.
                 HighScores = hScore;
                 _player.Stats = stats;
+                _player.Gun.SetupGun();
             }
             catch
             {

@@ -1003,6 +1003,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             if (AccuracyPowerUpTimer <= TimeSpan.Zero)
             {
                 AccuracyPowerUpTimer = TimeSpan.Zero;
+                AccuracyMult = 1.0f;
                 _accuracyIndicator.Visible = false;
                 if (_accuracyCue != null && _accuracyCue.IsPlaying)
                 {

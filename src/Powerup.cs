@@ -13,7 +13,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         PowerUpShield,
         PowerUpTeleport,
         PowerUpStealth,
-        PowerUpBounce
+        PowerUpBounce,
+        DummyAvatar
     }
     /// <summary>
     /// A basic powerup
@@ -115,12 +116,11 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
         public override void Reset(int id, TimeSpan lifeTime)
         {
-            // Reset sets half a second, matching the 0.5 divisor in DoDie; a freshly built item
-            // starts at 0.25 seconds and so begins its shrink at half scale.
+            // Reset sets half a second, matching the 0.5 divisor in DoDie, as a new item does.
             _dieTime = TimeSpan.FromSeconds(.5);
             base.Reset(id, lifeTime);
         }
-        TimeSpan _dieTime = TimeSpan.FromSeconds(.25);
+        TimeSpan _dieTime = TimeSpan.FromSeconds(.5);
         /// <summary>
         /// Handles the death effect
         /// </summary>

@@ -269,8 +269,6 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         public void SetInitalPosition(Vector3 position)
         {
             _lastPosition = position;
-            // Once the start is known, the first-update hit scan from the shooter is skipped.
-            _firstUpdate = false;
             _trailEmmiter.SetInitalPosition(position);
         }
         /// <summary>

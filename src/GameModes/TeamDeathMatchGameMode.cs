@@ -7,7 +7,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.GameModes
     /// <summary>
     /// Adds nothing to GameMode; every rule comes from the base class.
     /// </summary>
-    public class TeamDeathMatchGameMode : GameMode
+    public abstract class TeamDeathMatchGameMode : GameMode
     {
     }
 }

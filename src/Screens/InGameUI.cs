@@ -317,7 +317,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
                 int levelDif = nextLevelRequirement - currentLevelRequirement;
 
-                int pointDif = levelDif - _game._player.Stats.TotalPoints;
+                int pointDif = nextLevelRequirement - _game._player.Stats.TotalPoints;
 
                 // percent is the filled fraction of the candy-cane bar drawn further down.
                 percent = 1 - (float)pointDif / (float)levelDif;

@@ -1,0 +1,28 @@
+// Stand-in for the in-house engine's 2D text helpers (DRARAVAN.Drawing).
+using System.Text;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace DRARAVAN.Drawing
+{
+    public static class DrawingTools
+    {
+        /// <summary>Draws text with an outline of the given thickness, inside a begun SpriteBatch.</summary>
+        public static void DrawOutlinedText(SpriteBatch spriteBatch, SpriteFont font, string text, Vector2 position, Color fill, Color outline, int thickness)
+        {
+            for (int x = -thickness; x <= thickness; x += thickness)
+            {
+                for (int y = -thickness; y <= thickness; y += thickness)
+                {
+                    spriteBatch.DrawString(font, text, position + new Vector2(x, y), outline);
+                }
+            }
+            spriteBatch.DrawString(font, text, position, fill);
+        }
+
+        public static void DrawOutlinedText(SpriteBatch spriteBatch, SpriteFont font, StringBuilder text, Vector2 position, Color fill, Color outline, int thickness)
+        {
+            DrawOutlinedText(spriteBatch, font, text.ToString(), position, fill, outline, thickness);
+        }
+    }
+}
