@@ -60,6 +60,21 @@ namespace DRARAVAN.Net
             return message;
         }
 
+        /// <summary>
+        /// For tests: the messages a remote gamer of the stand-in session has received since last asked, in order.
+        /// </summary>
+        public static List<Message> ReceivedBy(NetworkGamer gamer)
+        {
+            List<Message> messages = new List<Message>();
+            PacketReader reader = new PacketReader();
+            NetworkGamer sender;
+            while (gamer.Receive(reader, out sender) > 0)
+            {
+                messages.Add(Read(reader, sender));
+            }
+            return messages;
+        }
+
         protected abstract void RecieveData(PacketReader reader);
 
         protected abstract void SendData(PacketWriter writer);

@@ -1,5 +1,4 @@
 // Stand-in for XNA's LocalNetworkGamer: a signed-in gamer in the session; its packets go to every gamer, itself included.
-using System.Collections.Generic;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Net
@@ -7,7 +6,6 @@ namespace Microsoft.Xna.Framework.Net
     public sealed class LocalNetworkGamer : NetworkGamer
     {
         private readonly NetworkSession _session;
-        private readonly Queue<KeyValuePair<NetworkGamer, byte[]>> _inbox = new Queue<KeyValuePair<NetworkGamer, byte[]>>();
 
         internal LocalNetworkGamer(NetworkSession session, SignedInGamer signedInGamer, bool isHost)
             : base(signedInGamer.Gamertag, isHost)
@@ -20,7 +18,7 @@ namespace Microsoft.Xna.Framework.Net
 
         public bool IsDataAvailable
         {
-            get { return _inbox.Count > 0; }
+            get { return InboxCount > 0; }
         }
 
         /// <summary>
@@ -37,20 +35,7 @@ namespace Microsoft.Xna.Framework.Net
         /// </summary>
         public int ReceiveData(PacketReader data, out NetworkGamer sender)
         {
-            sender = null;
-            if (_inbox.Count == 0)
-            {
-                return 0;
-            }
-            KeyValuePair<NetworkGamer, byte[]> packet = _inbox.Dequeue();
-            sender = packet.Key;
-            data.Load(packet.Value);
-            return packet.Value.Length;
-        }
-
-        internal void Deliver(NetworkGamer sender, byte[] data)
-        {
-            _inbox.Enqueue(new KeyValuePair<NetworkGamer, byte[]>(sender, data));
+            return Receive(data, out sender);
         }
     }
 }

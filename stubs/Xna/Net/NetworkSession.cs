@@ -179,7 +179,8 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         /// <summary>
-        /// For tests: a remote gamer joins (it is in AllGamers now; GamerJoined comes at the next Update).
+        /// For tests: a remote gamer joins (it is in AllGamers now; GamerJoined comes at the next Update);
+        /// Message.ReceivedBy reads the packets it gets.
         /// </summary>
         public NetworkGamer AddRemoteGamer(string gamertag)
         {
@@ -291,7 +292,7 @@ namespace Microsoft.Xna.Framework.Net
             NetworkGamer from = _remoteSender ?? sender;
             _pending.Enqueue(() =>
             {
-                foreach (LocalNetworkGamer gamer in LocalGamers)
+                foreach (NetworkGamer gamer in AllGamers)
                 {
                     gamer.Deliver(from, data);
                 }
