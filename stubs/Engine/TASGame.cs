@@ -14,8 +14,9 @@ namespace DRARAVAN
 {
     /// <summary>
     /// LoadContent, then a loading phase (LoadingUpdate and LoadingDraw) until SecondaryLoad has run,
-    /// then OnFirstFrame, then each frame: input (dialogs first, then the screens), pending session
-    /// work, the screens' update, the network session and its messages; drawing the screens, then dialogs.
+    /// then OnFirstFrame, then each update: session work begun in an earlier update, input (dialogs
+    /// first, then the screens), the screens' update, the network session and its messages; drawing
+    /// the screens, then dialogs.
     /// </summary>
     public abstract class TASGame : Game
     {
@@ -24,6 +25,8 @@ namespace DRARAVAN
         readonly GraphicsDeviceManager _graphics;
         readonly PacketReader _packetReader = new PacketReader();
         Action _pendingSessionWork;
+        int _pendingUpdate;
+        int _updates;
         PlayerIndex _lastPlayer;
         int _loadingFrames;
         bool _loaded;
@@ -99,6 +102,7 @@ namespace DRARAVAN
 
         protected override void Update(GameTime gameTime)
         {
+            _updates++;
             base.Update(gameTime);
             InputManager.Update();
             foreach (GameController controller in InputManager.Controllers)
@@ -118,15 +122,15 @@ namespace DRARAVAN
                 _firstFrameDone = true;
                 OnFirstFrame();
             }
-            if (!DialogManager.HandleInput(InputManager))
-            {
-                ScreenManager.HandleInput(InputManager, gameTime);
-            }
-            if (_pendingSessionWork != null)
+            if (_pendingSessionWork != null && _pendingUpdate < _updates)
             {
                 Action work = _pendingSessionWork;
                 _pendingSessionWork = null;
                 work();
+            }
+            if (!DialogManager.HandleInput(InputManager))
+            {
+                ScreenManager.HandleInput(InputManager, gameTime);
             }
             ScreenManager.Update(this, gameTime);
             UpdateSession();
@@ -183,6 +187,7 @@ namespace DRARAVAN
         /// <summary>Creates a session with these gamers, the first one hosting; OnEndHostGame follows on the next frame.</summary>
         protected void BeginHostGame(NetworkSessionType type, NetworkSessionProperties properties, IEnumerable<SignedInGamer> gamers, int maxGamers)
         {
+            _pendingUpdate = _updates;
             _pendingSessionWork = delegate
             {
                 NetworkSession session = null;
@@ -220,6 +225,7 @@ namespace DRARAVAN
 
         void BeginJoin(Func<NetworkSession> join)
         {
+            _pendingUpdate = _updates;
             _pendingSessionWork = delegate
             {
                 NetworkSession session = null;

@@ -60,6 +60,7 @@ namespace AvatarSnowballFight.Tests
         public void ToMainMenu()
         {
             Guide.SimulateTrialMode = true;
+            Frames(3);
             while (Game.DialogManager.Title != null)
             {
                 Press(Buttons.B);

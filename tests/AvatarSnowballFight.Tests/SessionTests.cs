@@ -84,7 +84,7 @@ namespace AvatarSnowballFight.Tests
         public void OnlineWithNoSessionHosts()
         {
             PlayOnline();
-            _f.Frames(1);
+            _f.Frames(2);
             Assert.True(G.CurrentNetworkSession.IsHost);
             Assert.Equal(NetworkSessionType.PlayerMatch, G.CurrentNetworkSession.SessionType);
             Assert.Same(G._gameGroup, G.ScreenManager.CurrentScreen);
@@ -94,7 +94,7 @@ namespace AvatarSnowballFight.Tests
         public void OnlineJoinsAFoundSessionAndFollowsItsHost()
         {
             PlayOnline(false);
-            _f.Frames(1);
+            _f.Frames(2);
             NetworkSession session = G.CurrentNetworkSession;
             Assert.False(session.IsHost);
             NetworkGamer host = session.RemoteGamers[0];
@@ -126,7 +126,7 @@ namespace AvatarSnowballFight.Tests
             try
             {
                 PlayOnline(true, true);
-                _f.Frames(3);
+                _f.Frames(4);
             }
             finally
             {
@@ -140,7 +140,7 @@ namespace AvatarSnowballFight.Tests
         [Fact]
         public void BackOnTheJoinScreenCancelsToTheMenu()
         {
-            // The join ends one update after A: one update a frame, with no catch-up, so B lands in between.
+            // The join ends two updates after A: one update a frame, with no catch-up, so B lands in between.
             G.IsFixedTimeStep = false;
             try
             {
@@ -161,7 +161,7 @@ namespace AvatarSnowballFight.Tests
         NetworkGamer RemoteJoinsRound()
         {
             PlayOnline();
-            _f.Frames(1);
+            _f.Frames(2);
             ((ReviewState)G.CurrentGameState).reviewTime = TimeSpan.Zero;
             _f.Frames(2);
             Assert.IsType<PlayingState>(G.CurrentGameState);
