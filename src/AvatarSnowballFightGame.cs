@@ -592,7 +592,11 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             if (success)
             {
                 OnJoinGameEnd(success);
-                CurrentNetworkSession.StartGame();
+                // A cancel while hosting has already left the session in OnJoinGameEnd.
+                if (CurrentNetworkSession != null)
+                {
+                    CurrentNetworkSession.StartGame();
+                }
             }
             else if (_menuGroup.CurrentScreen == _joinScreen)
             {

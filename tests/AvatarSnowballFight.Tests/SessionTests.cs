@@ -157,6 +157,23 @@ namespace AvatarSnowballFight.Tests
             Assert.Same(G._mainMenu, G._menuGroup.CurrentScreen);
         }
 
+        [Fact]
+        public void BackWhileHostingCancelsToTheMenu()
+        {
+            G.IsFixedTimeStep = false;
+            try
+            {
+                PlayOnline();
+                _f.Press(Buttons.B);
+            }
+            finally
+            {
+                G.IsFixedTimeStep = true;
+            }
+            Assert.Null(G.CurrentNetworkSession);
+            Assert.Same(G._mainMenu, G._menuGroup.CurrentScreen);
+        }
+
         /// <summary>Hosts an online round alone (with snowmen), then a remote gamer joins.</summary>
         NetworkGamer RemoteJoinsRound()
         {
