@@ -15,8 +15,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             GameDefaults = new GameDefaults();
         }
 
-        public static event EventHandler<SignedInEventArgs> SignedIn;
-
         public static event EventHandler<SignedOutEventArgs> SignedOut;
 
         public PlayerIndex PlayerIndex { get; private set; }
@@ -31,7 +29,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
         /// <summary>
         /// For tests and the engine's sign-in: signs a profile (or a guest) in on that pad in place of
-        /// whoever is there (who is signed out first), and raises SignedIn.
+        /// whoever is there (who is signed out first).
         /// </summary>
         public static SignedInGamer SignIn(PlayerIndex index, bool isGuest)
         {
@@ -43,10 +41,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 i++;
             }
             SignedInGamers.List.Insert(i, gamer);
-            if (SignedIn != null)
-            {
-                SignedIn(null, new SignedInEventArgs(gamer));
-            }
             return gamer;
         }
 
@@ -65,16 +59,6 @@ namespace Microsoft.Xna.Framework.GamerServices
                 }
             }
         }
-    }
-
-    public class SignedInEventArgs : EventArgs
-    {
-        public SignedInEventArgs(SignedInGamer gamer)
-        {
-            Gamer = gamer;
-        }
-
-        public SignedInGamer Gamer { get; private set; }
     }
 
     public class SignedOutEventArgs : EventArgs

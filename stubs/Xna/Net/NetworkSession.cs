@@ -18,7 +18,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             SessionType = sessionType;
             MaxGamers = maxGamers;
-            SessionState = NetworkSessionState.Lobby;
             AllGamers = new GamerCollection<NetworkGamer>();
             LocalGamers = new GamerCollection<LocalNetworkGamer>();
             RemoteGamers = new GamerCollection<NetworkGamer>();
@@ -29,10 +28,6 @@ namespace Microsoft.Xna.Framework.Net
         public event EventHandler<GamerJoinedEventArgs> GamerJoined;
 
         public event EventHandler<GamerLeftEventArgs> GamerLeft;
-
-        public event EventHandler<GameStartedEventArgs> GameStarted;
-
-        public event EventHandler<GameEndedEventArgs> GameEnded;
 
         public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
 
@@ -51,8 +46,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public int MaxGamers { get; private set; }
 
-        public NetworkSessionState SessionState { get; private set; }
-
         public NetworkSessionType SessionType { get; private set; }
 
         /// <summary>
@@ -61,16 +54,6 @@ namespace Microsoft.Xna.Framework.Net
         public static NetworkSession Create(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties)
         {
             return Open(sessionType, localGamers, maxGamers, null);
-        }
-
-        public static IAsyncResult BeginCreate(NetworkSessionType sessionType, IEnumerable<SignedInGamer> localGamers, int maxGamers, int privateGamerSlots, NetworkSessionProperties sessionProperties, AsyncCallback callback, object asyncState)
-        {
-            return new AsyncOperation(() => Create(sessionType, localGamers, maxGamers, privateGamerSlots, sessionProperties), callback, asyncState);
-        }
-
-        public static NetworkSession EndCreate(IAsyncResult result)
-        {
-            return (NetworkSession)AsyncOperation.End(result);
         }
 
         /// <summary>
@@ -112,16 +95,6 @@ namespace Microsoft.Xna.Framework.Net
             return Open(availableSession.SessionType, availableSession.LocalGamers ?? Gamer.SignedInGamers, 8, availableSession.HostGamertag);
         }
 
-        public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback, object asyncState)
-        {
-            return new AsyncOperation(() => Join(availableSession), callback, asyncState);
-        }
-
-        public static NetworkSession EndJoin(IAsyncResult result)
-        {
-            return (NetworkSession)AsyncOperation.End(result);
-        }
-
         /// <summary>
         /// Joins the session of the last accepted invite.
         /// </summary>
@@ -135,16 +108,6 @@ namespace Microsoft.Xna.Framework.Net
             _invitedSession = null;
             invited.LocalGamers = new List<SignedInGamer>(localGamers);
             return Join(invited);
-        }
-
-        public static IAsyncResult BeginJoinInvited(IEnumerable<SignedInGamer> localGamers, AsyncCallback callback, object asyncState)
-        {
-            return new AsyncOperation(() => JoinInvited(localGamers), callback, asyncState);
-        }
-
-        public static NetworkSession EndJoinInvited(IAsyncResult result)
-        {
-            return (NetworkSession)AsyncOperation.End(result);
         }
 
         /// <summary>
@@ -227,7 +190,6 @@ namespace Microsoft.Xna.Framework.Net
         {
             _pending.Enqueue(() =>
             {
-                SessionState = NetworkSessionState.Ended;
                 if (SessionEnded != null)
                 {
                     SessionEnded(this, new NetworkSessionEndedEventArgs(reason));
@@ -249,26 +211,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public void StartGame()
         {
-            SessionState = NetworkSessionState.Playing;
-            _pending.Enqueue(() =>
-            {
-                if (GameStarted != null)
-                {
-                    GameStarted(this, new GameStartedEventArgs());
-                }
-            });
-        }
-
-        public void EndGame()
-        {
-            SessionState = NetworkSessionState.Lobby;
-            _pending.Enqueue(() =>
-            {
-                if (GameEnded != null)
-                {
-                    GameEnded(this, new GameEndedEventArgs());
-                }
-            });
         }
 
         /// <summary>

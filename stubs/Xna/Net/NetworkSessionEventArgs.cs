@@ -1,4 +1,4 @@
-// Stand-in for XNA's session event arguments: GamerJoined, GamerLeft, GameStarted, GameEnded, NetworkSessionEnded and InviteAccepted.
+// Stand-in for XNA's session event arguments: GamerJoined, GamerLeft, NetworkSessionEnded and InviteAccepted.
 using System;
 using Microsoft.Xna.Framework.GamerServices;
 
@@ -22,14 +22,6 @@ namespace Microsoft.Xna.Framework.Net
         }
 
         public NetworkGamer Gamer { get; private set; }
-    }
-
-    public class GameStartedEventArgs : EventArgs
-    {
-    }
-
-    public class GameEndedEventArgs : EventArgs
-    {
     }
 
     public class NetworkSessionEndedEventArgs : EventArgs

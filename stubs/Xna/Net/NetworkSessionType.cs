@@ -1,4 +1,4 @@
-// Stand-in for XNA's session enums: NetworkSessionType, NetworkSessionState and NetworkSessionEndReason.
+// Stand-in for XNA's session enums: NetworkSessionType and NetworkSessionEndReason.
 namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType
@@ -7,14 +7,6 @@ namespace Microsoft.Xna.Framework.Net
         SystemLink,
         PlayerMatch,
         Ranked,
-    }
-
-    public enum NetworkSessionState
-    {
-        Creating,
-        Lobby,
-        Playing,
-        Ended,
     }
 
     public enum NetworkSessionEndReason

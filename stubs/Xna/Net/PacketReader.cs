@@ -1,4 +1,4 @@
-// Stand-in for XNA's PacketReader: a BinaryReader over a MemoryStream that ReceiveData refills, with XNA's vector, quaternion and matrix reads.
+// Stand-in for XNA's PacketReader: a BinaryReader over a MemoryStream that ReceiveData refills, with XNA's vector and quaternion reads.
 using System.IO;
 
 namespace Microsoft.Xna.Framework.Net
@@ -31,23 +31,9 @@ namespace Microsoft.Xna.Framework.Net
             return new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
         }
 
-        public Vector4 ReadVector4()
-        {
-            return new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
         public Quaternion ReadQuaternion()
         {
             return new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        }
-
-        public Matrix ReadMatrix()
-        {
-            return new Matrix(
-                ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle(),
-                ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle(),
-                ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle(),
-                ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
         }
 
         internal void Load(byte[] data)
