@@ -20,7 +20,8 @@ namespace DRARAVAN.IO
     /// <summary>
     /// Textures are &lt;name&gt;.png; fonts are XNA .spritefont descriptions rasterised from the system's TTF;
     /// models are bone-only placeholders whose bones and "Take 001" keyframes come from &lt;name&gt;.txt if present;
-    /// BaseCol.txt lists the collision triangles. Particle effects and avatar animations are blank.
+    /// BaseCol.txt lists the collision triangles. Particle effects are blank but for the "Setting seconds" lines
+/// of &lt;name&gt;.txt (EmmissionTime, ParticleLifeTime); avatar animations are blank.
     /// </summary>
     public class ContentLoader : ContentManager
     {
@@ -52,7 +53,7 @@ namespace DRARAVAN.IO
                     asset = new BSPTree(ReadRows(name).Select(r => new Triangle3D(new Vector3(r[0], r[1], r[2]),
                         new Vector3(r[3], r[4], r[5]), new Vector3(r[6], r[7], r[8]))).ToList());
                 else if (typeof(T) == typeof(ParticleEffect))
-                    asset = new ParticleEffect();
+                    asset = LoadParticleEffect(name);
                 else if (typeof(T) == typeof(CustomAvatarAnimationData))
                     asset = new CustomAvatarAnimationData(Path.GetFileName(name), TimeSpan.FromSeconds(1), new List<AvatarKeyFrame>());
                 else
@@ -85,6 +86,14 @@ namespace DRARAVAN.IO
         private IEnumerable<float[]> ReadRows(string name)
         {
             return ReadLines(name).Select(f => f.Select(Number).ToArray());
+        }
+
+        private ParticleEffect LoadParticleEffect(string name)
+        {
+            ParticleEffect effect = new ParticleEffect();
+            foreach (string[] f in ReadLines(name))
+                typeof(ParticleEffect).GetProperty(f[0]).SetValue(effect, TimeSpan.FromSeconds(Number(f[1])));
+            return effect;
         }
 
         /// <summary>
