@@ -21,6 +21,8 @@ namespace AvatarSnowballFight.Tests
             DRARAVAN.Reflection.CommonAssembly.Initalize();
             DRARAVAN.Avatars.AvatarsAssembly.Initalize();
             Game = new AvatarSnowballFightGame();
+            // One update a frame: a slow frame is not caught up with extra updates.
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
             Frames(5);
         }
 
