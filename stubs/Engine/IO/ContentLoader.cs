@@ -128,7 +128,7 @@ namespace DRARAVAN.IO
             {
                 List<Matrix> pose = bones.Select(b => b.Transform).ToList();
                 model.Tag = new SkinningData(new Dictionary<string, AnimationClip>() { { "Take 001", new AnimationClip(length, keys) } },
-                    pose, pose.Select(Matrix.Invert).ToList(), bones.Select(b => b.Parent == null ? -1 : 0).ToList());
+                    pose, bones.Select(b => b.Parent == null ? -1 : 0).ToList());
             }
             return model;
         }

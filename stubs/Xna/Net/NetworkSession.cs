@@ -137,7 +137,7 @@ namespace Microsoft.Xna.Framework.Net
             _invitedSession = session;
             if (InviteAccepted != null)
             {
-                InviteAccepted(null, new InviteAcceptedEventArgs(gamer, false));
+                InviteAccepted(null, new InviteAcceptedEventArgs(gamer));
             }
         }
 

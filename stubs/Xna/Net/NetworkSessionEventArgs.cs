@@ -36,14 +36,11 @@ namespace Microsoft.Xna.Framework.Net
 
     public class InviteAcceptedEventArgs : EventArgs
     {
-        public InviteAcceptedEventArgs(SignedInGamer gamer, bool isCurrentSession)
+        public InviteAcceptedEventArgs(SignedInGamer gamer)
         {
             Gamer = gamer;
-            IsCurrentSession = isCurrentSession;
         }
 
         public SignedInGamer Gamer { get; private set; }
-
-        public bool IsCurrentSession { get; private set; }
     }
 }

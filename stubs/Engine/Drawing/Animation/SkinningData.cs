@@ -7,20 +7,16 @@ namespace DRARAVAN.Drawing.Animation
     public class SkinningData
     {
         /// <param name="bindPose">Each bone's transform relative to its parent when no clip moves it.</param>
-        /// <param name="inverseBindPose">Kept for skinning, which the stand-in does not do.</param>
         /// <param name="skeletonHierarchy">Each bone's parent index; bone 0 is the root (-1).</param>
-        public SkinningData(Dictionary<string, AnimationClip> animationClips, List<Matrix> bindPose,
-            List<Matrix> inverseBindPose, List<int> skeletonHierarchy)
+        public SkinningData(Dictionary<string, AnimationClip> animationClips, List<Matrix> bindPose, List<int> skeletonHierarchy)
         {
             AnimationClips = animationClips;
             BindPose = bindPose;
-            InverseBindPose = inverseBindPose;
             SkeletonHierarchy = skeletonHierarchy;
         }
 
         public Dictionary<string, AnimationClip> AnimationClips { get; private set; }
         public List<Matrix> BindPose { get; private set; }
-        public List<Matrix> InverseBindPose { get; private set; }
         public List<int> SkeletonHierarchy { get; private set; }
     }
 }
