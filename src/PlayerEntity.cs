@@ -918,7 +918,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     }
                 }
 
-            if (closest != null)
+            // A target right above or below gives no direction, and MonoGame's Decompose throws on
+            // the NaN that would make, so the indicator then spins as with no target.
+            if (closest != null && (closest.WorldPosition.X != WorldPosition.X || closest.WorldPosition.Z != WorldPosition.Z))
             {
                 Vector3 toPoint = new Vector3(closest.WorldPosition.X, 0, closest.WorldPosition.Z) -
                     new Vector3(WorldPosition.X, 0, WorldPosition.Z);

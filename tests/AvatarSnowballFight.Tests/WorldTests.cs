@@ -247,6 +247,10 @@ namespace AvatarSnowballFight.Tests
                     "toward " + toward + ", pointing " + pointing + ", at " + p.WorldPosition);
             }
             Hold(0, 0);
+            // A snowman right underfoot gives no direction: the round goes on.
+            p.LocalPosition = dummy.WorldPosition;
+            _f.Frames(2);
+            Assert.IsType<PlayingState>(Game.CurrentGameState);
         }
 
         [Fact]
