@@ -21,7 +21,7 @@ namespace DRARAVAN.IO
     /// Textures are &lt;name&gt;.png; fonts are XNA .spritefont descriptions rasterised from the system's TTF;
     /// models are bone-only placeholders whose bones and "Take 001" keyframes come from &lt;name&gt;.txt if present;
     /// BaseCol.txt lists the collision triangles. Particle effects are blank but for the "Setting seconds" lines
-/// of &lt;name&gt;.txt (EmmissionTime, ParticleLifeTime); avatar animations are blank.
+    /// of &lt;name&gt;.txt (EmmissionTime, ParticleLifeTime); avatar animations are blank.
     /// </summary>
     public class ContentLoader : ContentManager
     {
