@@ -4,6 +4,7 @@ using DRARAVAN.Drawing;
 using DRARAVAN.Drawing.Animation;
 using DRARAVAN.Drawing.Particles;
 using DRARAVAN.Games.AvatarSnowballFight;
+using DRARAVAN.Avatars;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -258,7 +259,7 @@ namespace AvatarSnowballFight.Tests
         {
             _f.ToMainMenu();
             Camera camera = Game._menuBack.Scene.ActiveCamera;
-            Keyframe[] path = ((SkinningData)Game.Content.Load<Model>("CameraPath1").Tag).AnimationClips["Take 001"].Keyframes.ToArray();
+            AvatarKeyFrame[] path = ((SkinningData)Game.Content.Load<Model>("CameraPath1").Tag).AnimationClips["Take 001"].Keyframes.ToArray();
             Vector3 last = camera.WorldPosition;
             for (int i = 0; i < 40; i++)
             {

@@ -103,7 +103,7 @@ namespace DRARAVAN.IO
         private Model LoadModel(string name)
         {
             List<ModelBone> bones = new List<ModelBone>() { new ModelBone() { Name = "Root", Transform = Matrix.Identity } };
-            List<Keyframe> keys = new List<Keyframe>();
+            List<AvatarKeyFrame> keys = new List<AvatarKeyFrame>();
             TimeSpan length = TimeSpan.Zero;
             foreach (string[] f in ReadLines(name))
             {
@@ -118,7 +118,7 @@ namespace DRARAVAN.IO
                 else
                 {
                     length = TimeSpan.FromSeconds(Number(f[0]));
-                    keys.Add(new Keyframe(0, length,
+                    keys.Add(new AvatarKeyFrame(0, length,
                         Matrix.CreateWorld(position, new Vector3(v[3], v[4], v[5]) - position, Vector3.Up)));
                 }
             }

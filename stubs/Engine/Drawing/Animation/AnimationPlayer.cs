@@ -1,5 +1,6 @@
 // Stand-in for the in-house engine's animation player (DRARAVAN.Drawing.Animation): plays a clip's keyframes onto the bones, blending between them.
 using System;
+using DRARAVAN.Avatars;
 using Microsoft.Xna.Framework;
 
 namespace DRARAVAN.Drawing.Animation
@@ -53,7 +54,7 @@ namespace DRARAVAN.Drawing.Animation
             _time = time;
             while (_keyframe < _clip.Keyframes.Count && _clip.Keyframes[_keyframe].Time <= _time)
             {
-                Keyframe keyframe = _clip.Keyframes[_keyframe++];
+                AvatarKeyFrame keyframe = _clip.Keyframes[_keyframe++];
                 _boneTransforms[keyframe.Bone] = keyframe.Transform;
                 _boneTimes[keyframe.Bone] = keyframe.Time;
             }
@@ -62,7 +63,7 @@ namespace DRARAVAN.Drawing.Animation
             bool[] blended = new bool[pose.Length];
             for (int i = _keyframe; i < _clip.Keyframes.Count; i++)
             {
-                Keyframe next = _clip.Keyframes[i];
+                AvatarKeyFrame next = _clip.Keyframes[i];
                 if (!blended[next.Bone])
                 {
                     blended[next.Bone] = true;
