@@ -787,6 +787,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _currentConnectInfo = new NetworkConnectInfo();
 
             _currentConnectInfo.AllowOnline = allowOnline;
+            PracticeMode = !allowOnline;
             _currentConnectInfo.JoinInvited = joinInvited;
             _currentConnectInfo.StartTime = DateTime.Now;
             _currentConnectInfo.SessionType = NetworkSessionType.PlayerMatch; // start with playermatch

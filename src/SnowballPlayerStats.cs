@@ -30,7 +30,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         }
 
         /// <summary>
-        /// The table keeps the later record of a gamer. LastGameTime moves on with each round the
+        /// The table keeps the later record of each other gamer. LastGameTime moves on with each round the
         /// owner starts, while DateRecorded keeps the first record's date once loaded.
         /// </summary>
         DateTime IHighScore.Recorded

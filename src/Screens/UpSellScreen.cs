@@ -1,4 +1,5 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using DRARAVAN.Drawing;
@@ -9,7 +10,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 {
     /// <summary>
     /// The trial's purchase offer, shown when the start screen is left: Y opens the marketplace,
-    /// Back goes on to the ad screen.
+    /// Back goes on to the ad screen. In the full version it passes on by itself.
     /// </summary>
     public class UpSellScreen : Screen
     {
@@ -18,6 +19,16 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
         public UpSellScreen()
             : base(false, false)
         {
+        }
+
+        protected override void OnUpdate(TASGame game, GameTime gameTime)
+        {
+            // Without a trial there is nothing to sell, so the screen passes on at once.
+            if (!AvatarSnowballFightGame.Instance._startInTrial && !Guide.IsTrialMode)
+            {
+                Close();
+            }
+            base.OnUpdate(game, gameTime);
         }
 
         protected override void OnDraw(GraphicsDevice device, SpriteBatch spriteBatch, GameTime gameTime)

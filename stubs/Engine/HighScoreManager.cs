@@ -21,7 +21,8 @@ namespace DRARAVAN
 
         /// <summary>
         /// Merges the batch and then the local entry into the table, one entry a name (the later
-        /// record of a name wins; the local entry wins a tie), then sorts and trims the table.
+        /// record of a name wins; the local entry, the owner's own record, always wins for its
+        /// name), then sorts and trims the table.
         /// </summary>
         public void UpdateScores(IEnumerable<T> scores, T localScore)
         {
@@ -39,14 +40,14 @@ namespace DRARAVAN
             Scores = merged;
         }
 
-        static void Merge(List<T> table, T score, bool winsTie)
+        static void Merge(List<T> table, T score, bool isLocal)
         {
             int index = table.FindIndex(delegate(T s) { return s.Name == score.Name; });
             if (index < 0)
             {
                 table.Add(score);
             }
-            else if (score.Recorded > table[index].Recorded || (winsTie && score.Recorded == table[index].Recorded))
+            else if (isLocal || score.Recorded > table[index].Recorded)
             {
                 table[index] = score;
             }

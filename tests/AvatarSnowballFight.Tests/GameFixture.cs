@@ -74,7 +74,15 @@ namespace AvatarSnowballFight.Tests
             Frames(1);
             while (Game._menuGroup.CurrentScreen != Game._startScreen)
             {
-                Game._menuGroup.PopScreen();
+                // The ad screen is the group's last; its Back puts the start screen back on.
+                if (Game._menuGroup.CurrentScreen == Game._adScreen)
+                {
+                    Press(Buttons.Back);
+                }
+                else
+                {
+                    Game._menuGroup.PopScreen();
+                }
             }
             Press(Buttons.Start);
             Assert.Same(Game._mainMenu, Game._menuGroup.CurrentScreen);

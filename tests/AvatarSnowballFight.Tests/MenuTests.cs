@@ -1,9 +1,14 @@
 using System;
 using System.IO;
+using System.Linq;
+using DRARAVAN.Games.AvatarSnowballFight;
+using DRARAVAN.Games.AvatarSnowballFight.Network.Messages;
+using DRARAVAN.Net;
 using DRARAVAN.Drawing.UI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
 using Xunit;
 
 namespace AvatarSnowballFight.Tests
@@ -114,6 +119,43 @@ namespace AvatarSnowballFight.Tests
             _f.Press(Buttons.Back);
             Assert.Same(_f.Game._startScreen, _f.Game._menuGroup.CurrentScreen);
             Assert.True(Guide.IsTrialMode);
+        }
+
+        [Fact]
+        public void UpsellPassesOnInTheFullVersion()
+        {
+            _f.ToMainMenu();
+            _f.Press(Buttons.B);
+            // What Start records on a full version; pressing it would drop Purchase from the menu for good.
+            _f.Game._startInTrial = false;
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                _f.Press(Buttons.Back);
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
+            Assert.Same(_f.Game._adScreen, _f.Game._menuGroup.CurrentScreen);
+        }
+
+        [Fact]
+        public void InGameControlsSendANeutralStick()
+        {
+            StartPractice(_f);
+            NetworkGamer remote = _f.Game.CurrentNetworkSession.AddRemoteGamer("Remote");
+            ((ReviewState)_f.Game.CurrentGameState).reviewTime = TimeSpan.Zero;
+            _f.Press(Buttons.Start);
+            Choose(2, _f.Game._inGameMenu);
+            Assert.Same(_f.Game._controlsScreenInGame, _f.Game._gameUIGRoup.CurrentScreen);
+            _f.Hold(new GamePadState(new Vector2(0, 1), Vector2.Zero, 0, 0, 0));
+            _f.Frames(3);
+            _f.Hold(new GamePadState());
+            // A peer's copy of us is played here by the remote gamer's own entity.
+            PlayerEntity copy = _f.Game._netPlayers[remote];
+            Message.ReceivedBy(remote).OfType<PlayerUpdateMessage>().Last().Apply(copy);
+            Assert.False(copy.IsMoving);
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void AReceivedTableIsMergedInOrderAndOurOwnEchoIgnored()
+        public void AReceivedTableIsMergedInOrderOurOwnRowKeptAndOurEchoIgnored()
         {
             MenuTests.StartPractice(_f);
             NetworkSession session = _f.Game.CurrentNetworkSession;
@@ -138,7 +138,8 @@ namespace AvatarSnowballFight.Tests
             ASFHighScoreManager table = new ASFHighScoreManager();
             table.Scores.Add(new SnowballPlayerStats { GamerTag = "Low", TotalPoints = 1, LastGameTime = DateTime.UtcNow });
             table.Scores.Add(new SnowballPlayerStats { GamerTag = "High", TotalPoints = 1000000, LastGameTime = DateTime.UtcNow });
-            table.Scores.Add(new SnowballPlayerStats { GamerTag = _f.Game._player.Stats.GamerTag, TotalPoints = 2000000 });
+            // The peer stamped its copy of us later than our own round start.
+            table.Scores.Add(new SnowballPlayerStats { GamerTag = _f.Game._player.Stats.GamerTag, TotalPoints = 2000000, LastGameTime = DateTime.UtcNow.AddMinutes(1) });
             session.SendAsRemoteGamer(remote, () => HighScoreMessage.Send(session.LocalGamers[0], table));
             ASFHighScoreManager echo = new ASFHighScoreManager();
             echo.Scores.Add(new SnowballPlayerStats { GamerTag = "Echo", TotalPoints = 5, LastGameTime = DateTime.UtcNow });

@@ -276,6 +276,7 @@ namespace AvatarSnowballFight.Tests
             NetworkSession session = G.CurrentNetworkSession;
             Assert.False(session.IsHost);
             Assert.Equal("Inviter", session.RemoteGamers[0].Gamertag);
+            Assert.False(G.PracticeMode);
             Assert.Same(G._gameGroup, G.ScreenManager.CurrentScreen);
             Assert.Same(G._mainMenu, G._menuGroup.CurrentScreen);
         }

@@ -35,8 +35,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Network.Messages
             Instance._velocity = player.PlayerPhysics.WorldVelocity;
             Instance._torsoPitch = player.torsoPitch;
             Instance._speedMult = player.SpeedMult;
-            // While the in-game menu is up the player reads a neutral pad, so it stands still.
-            Instance._leftStick = AvatarSnowballFightGame.Instance.InGameMenuActive ? Vector2.Zero : controller.CurrentState.ThumbSticks.Left;
+            // While any in-game screen is over the game UI the player's pad is not read, so it stands still.
+            AvatarSnowballFightGame game = AvatarSnowballFightGame.Instance;
+            Instance._leftStick = game._gameUIGRoup.CurrentScreen != game._gameUI ? Vector2.Zero : controller.CurrentState.ThumbSticks.Left;
             Instance.DoSend(from);
         }
 
