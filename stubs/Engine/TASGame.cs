@@ -20,8 +20,6 @@ namespace DRARAVAN
     /// </summary>
     public abstract class TASGame : Game
     {
-        static string _homeUrl;
-
         readonly GraphicsDeviceManager _graphics;
         readonly PacketReader _packetReader = new PacketReader();
         Action _pendingSessionWork;
@@ -50,10 +48,9 @@ namespace DRARAVAN
 
         public static TASGame Instance { get; private set; }
 
-        /// <summary>Makes the game and runs it; the URL is kept for the player to visit, never contacted.</summary>
+        /// <summary>Makes the game and runs it; the URL is not used.</summary>
         public static void Run<T>(string url) where T : TASGame, new()
         {
-            _homeUrl = url;
             using (T game = new T())
             {
                 game.Run();

@@ -1,4 +1,4 @@
-// Stand-in for the in-house engine's avatar library (DRARAVAN.Avatars): a custom avatar animation's keys and length.
+// Stand-in for the in-house engine's avatar library (DRARAVAN.Avatars): a custom avatar animation's length (its keys are not kept).
 using System;
 using System.Collections.Generic;
 
@@ -8,13 +8,9 @@ namespace DRARAVAN.Avatars
     {
         public CustomAvatarAnimationData(string name, TimeSpan length, List<AvatarKeyFrame> keyframes)
         {
-            Name = name;
             Length = length;
-            Keyframes = keyframes;
         }
 
-        public string Name { get; private set; }
         public TimeSpan Length { get; private set; }
-        public List<AvatarKeyFrame> Keyframes { get; private set; }
     }
 }

@@ -3,28 +3,9 @@ namespace Microsoft.Xna.Framework.GamerServices
 {
     public enum AvatarBone
     {
-        Root,
-        BackLower,
-        HipLeft,
-        HipRight,
-        BackUpper,
-        KneeLeft,
-        KneeRight,
-        CollarLeft,
-        Neck,
-        CollarRight,
-        AnkleLeft,
-        AnkleRight,
-        ShoulderLeft,
         Head,
-        ShoulderRight,
-        BallLeft,
-        BallRight,
-        ElbowLeft,
-        ElbowRight,
         WristLeft,
         WristRight,
-        SpecialLeft,
         SpecialRight,
     }
 }

@@ -21,8 +21,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum AvatarRendererState
     {
-        Loading,
         Ready,
-        Unavailable,
     }
 }

@@ -12,7 +12,6 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public enum GamerPresenceMode
     {
-        None,
         OnlineVersus,
     }
 }

@@ -21,7 +21,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     public enum GamerPrivilegeSetting
     {
         Blocked,
-        FriendsOnly,
         Everyone,
     }
 }

@@ -4,8 +4,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     public enum MessageBoxIcon
     {
         None,
-        Error,
         Warning,
-        Alert,
     }
 }

@@ -12,11 +12,8 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public bool IsDisposed { get; private set; }
-
         public void Dispose()
         {
-            IsDisposed = true;
         }
     }
 }

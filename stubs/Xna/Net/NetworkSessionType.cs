@@ -3,17 +3,12 @@ namespace Microsoft.Xna.Framework.Net
 {
     public enum NetworkSessionType
     {
-        Local,
         SystemLink,
         PlayerMatch,
-        Ranked,
     }
 
     public enum NetworkSessionEndReason
     {
-        ClientSignedOut,
         HostEndedSession,
-        RemovedByHost,
-        Disconnected,
     }
 }

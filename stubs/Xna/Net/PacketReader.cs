@@ -10,17 +10,6 @@ namespace Microsoft.Xna.Framework.Net
         {
         }
 
-        public int Length
-        {
-            get { return (int)BaseStream.Length; }
-        }
-
-        public int Position
-        {
-            get { return (int)BaseStream.Position; }
-            set { BaseStream.Position = value; }
-        }
-
         public Vector2 ReadVector2()
         {
             return new Vector2(ReadSingle(), ReadSingle());
