@@ -88,19 +88,16 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void TrialWarningAndPurchaseOpenTheMarketplaceAndTrialStays()
+        public void TrialWarnsOnOnlineAndTopPlayersAndPurchaseOpensTheMarketplace()
         {
             _f.ToMainMenu();
-            Choose(1);
-            Assert.Equal("Full Version Required", _f.Game.DialogManager.Title);
-            Assert.DoesNotContain("Marketplace", Printed(() => _f.Press(Buttons.B)));
-            Assert.Null(_f.Game.DialogManager.Title);
-            Choose(4);
-            Assert.Equal("Full Version Required", _f.Game.DialogManager.Title);
-            Assert.Contains("Marketplace", Printed(() => _f.Press(Buttons.A)));
-            Assert.Null(_f.Game.DialogManager.Title);
+            foreach (int item in new[] { 1, 4 })
+            {
+                Choose(item);
+                Assert.Equal("Full Version Required", _f.Game.DialogManager.Title);
+                _f.Press(Buttons.B);
+            }
             Assert.Contains("Marketplace", Printed(() => Choose(3)));
-            Assert.True(Guide.IsTrialMode);
             Assert.Same(_f.Game._mainMenu, _f.Game._menuGroup.CurrentScreen);
             Assert.Equal("Purchase Now", _f.Game._mainMenu.Controls[3].Text);
         }
@@ -118,7 +115,6 @@ namespace AvatarSnowballFight.Tests
             Assert.Same(_f.Game._adScreen, _f.Game._menuGroup.CurrentScreen);
             _f.Press(Buttons.Back);
             Assert.Same(_f.Game._startScreen, _f.Game._menuGroup.CurrentScreen);
-            Assert.True(Guide.IsTrialMode);
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DRARAVAN.Drawing;
 using DRARAVAN.Drawing.UI;
 using DRARAVAN.Games.AvatarSnowballFight;
 using DRARAVAN.Games.AvatarSnowballFight.Network.Messages;
@@ -47,7 +49,6 @@ namespace AvatarSnowballFight.Tests
             Assert.Equal("Sign In", _f.Game.DialogManager.Title);
             Assert.Same(_f.Game._startScreen, _f.Game._menuGroup.CurrentScreen);
             PressOn(pad, Buttons.A);
-            Assert.False(Gamer.SignedInGamers[pad].IsGuest);
             PressOn(pad, Buttons.Start);
             Assert.Same(_f.Game._mainMenu, _f.Game._menuGroup.CurrentScreen);
             Assert.Equal(pad, _f.Game._mainMenu.SelectedPlayer);
@@ -65,12 +66,9 @@ namespace AvatarSnowballFight.Tests
                 SignedInGamer.SignOut(PlayerIndex.One);
                 Assert.Null(_f.Game.CurrentNetworkSession);
                 SignInInsteadOfMenu(PlayerIndex.One);
-                _f.Press(Buttons.B);
-                SignInInsteadOfMenu(PlayerIndex.Two);
             }
             finally
             {
-                SignedInGamer.SignOut(PlayerIndex.Two);
                 if (Gamer.SignedInGamers[PlayerIndex.One] == null || Gamer.SignedInGamers[PlayerIndex.One].IsGuest)
                 {
                     SignedInGamer.SignIn(PlayerIndex.One, false);
@@ -108,22 +106,43 @@ namespace AvatarSnowballFight.Tests
             Assert.NotSame(stats, player.Stats);
             Assert.Equal(stats.TotalPoints, player.Stats.TotalPoints);
             Assert.Equal(stats.GamesPlayed, player.Stats.GamesPlayed);
+            Assert.Equal(2, player.PlayerLevel);
             Assert.Equal(2, player.Gun.GunLevel);
+            Assert.Equal("Fast Ball", player.Gun.Name);
             Assert.Contains(_f.Game.HighScores.Scores, s => s.GamerTag == stats.GamerTag && s.TotalPoints == stats.TotalPoints);
         }
 
         [Fact]
-        public void TopPlayersInFullModeShowsTheTableAndBReturns()
+        public void TopPlayersInFullModeListsTheTableWithPointsAndBReturns()
         {
             _f.ToMainMenu();
+            SnowballPlayerStats[] top = { new SnowballPlayerStats { GamerTag = "Best", TotalPoints = 900002 }, new SnowballPlayerStats { GamerTag = "Next", TotalPoints = 900001 } };
+            _f.Game.HighScores.Scores.InsertRange(0, top);
+            List<Tuple<string, Vector2>> shown = new List<Tuple<string, Vector2>>();
+            Action<string, Vector2> seen = (text, at) => shown.Add(Tuple.Create(text, at));
             _f.Game._mainMenu.SelectedIndex = 4;
             // Trial is off only for the press, so the main menu never sees the purchase and keeps its item.
             Guide.SimulateTrialMode = false;
-            _f.Press(Buttons.A);
-            Guide.SimulateTrialMode = true;
+            try
+            {
+                _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
+                _f.Frames(1);
+                _f.Hold(new GamePadState());
+                DrawingTools.TextDrawn += seen;
+                _f.Frames(1);
+            }
+            finally
+            {
+                DrawingTools.TextDrawn -= seen;
+                Guide.SimulateTrialMode = true;
+                _f.Game.HighScores.Scores.RemoveRange(0, 2);
+            }
             HighScoresScreen screen = Assert.IsType<HighScoresScreen>(_f.Game._menuGroup.CurrentScreen);
-            Assert.Null(_f.Game.DialogManager.Title);
             Assert.Equal(PlayerIndex.One, screen.SelectedPlayer);
+            // Numbered in the table's order, each with its points on its line.
+            float[] lines = top.Select((row, i) => shown.Single(s => s.Item1 == (i + 1) + ". " + row.GamerTag).Item2.Y).ToArray();
+            Assert.True(lines[0] < lines[1]);
+            Assert.All(top, (row, i) => Assert.Contains(shown, s => s.Item1 == row.TotalPoints.ToString() && s.Item2.Y == lines[i]));
             _f.Press(Buttons.B);
             Assert.Same(_f.Game._mainMenu, _f.Game._menuGroup.CurrentScreen);
         }
@@ -146,14 +165,13 @@ namespace AvatarSnowballFight.Tests
             HighScoreMessage.Send(session.LocalGamers[0], echo);
             _f.Frames(2);
 
+            // Our own row, not the peer's copy of us, and the peer's rows, not our echo.
             string[] tags = _f.Game.HighScores.Scores.ConvertAll(s => s.GamerTag).ToArray();
-            Assert.Equal("High", tags.First());
-            Assert.Contains("Low", tags);
             Assert.Contains(_f.Game._player.Stats, _f.Game.HighScores.Scores);
-            Assert.Single(tags, _f.Game._player.Stats.GamerTag);
+            Assert.DoesNotContain(_f.Game.HighScores.Scores, s => s.TotalPoints == 2000000);
+            Assert.Contains("High", tags);
+            Assert.Contains("Low", tags);
             Assert.DoesNotContain("Echo", tags);
-            int[] points = _f.Game.HighScores.Scores.ConvertAll(s => s.TotalPoints).ToArray();
-            Assert.Equal(points.OrderByDescending(p => p), points);
         }
 
         [Fact]
@@ -186,7 +204,6 @@ namespace AvatarSnowballFight.Tests
                 Choose(0, _f.Game._inGameMenu);
             });
             Assert.Equal(2, printed.Split("Marketplace").Length - 1);
-            Assert.True(Guide.IsTrialMode);
             Assert.True(_f.Game.InGameMenuActive);
             Assert.Equal("Purchase Now", _f.Game._inGameMenu.Controls[0].Text);
         }

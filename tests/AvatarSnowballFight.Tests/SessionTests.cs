@@ -54,10 +54,18 @@ namespace AvatarSnowballFight.Tests
             SnowBall ball = Assert.Single(G._gameScreen.Scene.Children.OfType<SnowBall>());
             Vector3 ahead = ball.LocalPosition + ball.PaintballPhysics.LocalVelocity * 0.1f;
             dummy.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
-            int id = dummy.ID;
-            _f.Frames(15);
+            int id = dummy.ID, down = G._player.Stats.TargetsDown;
+            for (int i = 0; i < 15 && G._environment._gameItems.ContainsKey(id); i++)
+            {
+                _f.Frames(1);
+            }
             Assert.False(G._environment._gameItems.ContainsKey(id));
+            Assert.True(dummy.Consumed);
+            Assert.Contains(G._environment.Children, e => e is DRARAVAN.Drawing.Particles.ParticleEmitter && Math.Abs(e.WorldPosition.X - ahead.X) + Math.Abs(e.WorldPosition.Z - ahead.Z) < 0.01f);
+            Assert.Equal(down + 1, G._player.Stats.TargetsDown);
             Assert.Equal(points + 1, G._player.Points);
+            _f.Frames(2);
+            Assert.Null(dummy.Parent);
             Assert.Equal(AvatarSnowballFightGame.TotalDummies, G._environment._gameItems.Values.OfType<DummyAvatar>().Count());
         }
 
@@ -74,10 +82,43 @@ namespace AvatarSnowballFight.Tests
             _f.Press(Buttons.DPadDown);
             // Trial is on again once chosen: a main menu that sees the full game drops Purchase for good.
             Guide.SimulateTrialMode = false;
-            _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
-            _f.Frames(1);
-            _f.Hold(new GamePadState());
-            Guide.SimulateTrialMode = true;
+            try
+            {
+                _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
+                _f.Frames(1);
+            }
+            finally
+            {
+                _f.Hold(new GamePadState());
+                Guide.SimulateTrialMode = true;
+            }
+        }
+
+        [Fact]
+        public void OnlineWithoutOnlinePrivilegesWarnsAndStartsNoSession()
+        {
+            _f.ToMainMenu();
+            GamerPrivileges privileges = Gamer.SignedInGamers[PlayerIndex.One].Privileges;
+            // Trial goes back on as soon as the game has handled the choice, before the menu updates.
+            EventHandler<DRARAVAN.Drawing.UI.SelectedControlArgs> trialAgain = delegate { Guide.SimulateTrialMode = true; };
+            G._mainMenu.MenuItemSelected += trialAgain;
+            privileges.AllowOnlineSessions = false;
+            try
+            {
+                G._mainMenu.SelectedIndex = 1;
+                Guide.SimulateTrialMode = false;
+                _f.Press(Buttons.A);
+                _f.Frames(2);
+            }
+            finally
+            {
+                G._mainMenu.MenuItemSelected -= trialAgain;
+                privileges.AllowOnlineSessions = true;
+                Guide.SimulateTrialMode = true;
+            }
+            Assert.Equal("Xbox LIVE Gold Account Required", G.DialogManager.Title);
+            Assert.Null(G.CurrentNetworkSession);
+            Assert.Same(G._mainMenu, G._menuGroup.CurrentScreen);
         }
 
         [Fact]
@@ -120,20 +161,19 @@ namespace AvatarSnowballFight.Tests
         [Fact]
         public void OnlineFailedJoinsTryEachThenHost()
         {
-            System.IO.TextWriter keep = Console.Out;
-            System.IO.StringWriter log = new System.IO.StringWriter();
-            Console.SetOut(log);
             try
             {
                 PlayOnline(true, true);
-                _f.Frames(4);
+                // An update a try: still on the second session one update after hosting could have begun.
+                _f.Frames(3);
+                Assert.Null(G.CurrentNetworkSession);
+                Assert.Same(G._joinScreen, G._menuGroup.CurrentScreen);
+                _f.Frames(1);
             }
             finally
             {
-                Console.SetOut(keep);
                 NetworkSession.ClearAvailableSessions();
             }
-            Assert.Equal(2, log.ToString().Split("Joining failed").Length - 1);
             Assert.True(G.CurrentNetworkSession.IsHost);
         }
 

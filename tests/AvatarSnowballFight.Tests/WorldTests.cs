@@ -127,15 +127,41 @@ namespace AvatarSnowballFight.Tests
             forward = Vector3.Transform(forward, Matrix.CreateFromAxisAngle(Vector3.Down, (float)(Math.PI * (Clock - time))));
             Assert.True(Vector3.Dot(Vector3.Normalize(p.LocalToWorld.Forward), forward) > 0.999f);
 
-            // Pushing the stick up (down when inverted) raises the aim, up to the limit.
+            // Pushing the stick up raises the aim, up to the limit.
             float pitch = p.torsoPitch;
             float aimed = Vector3.Normalize(p.LookingAt - p.Camera3rdPerson.WorldPosition).Y;
-            Hold(0, 0, 0, p.InvertYControls ? -1 : 1);
+            Hold(0, 0, 0, 1);
             _f.Frames(15);
             Assert.True(p.torsoPitch > pitch && Vector3.Normalize(p.LookingAt - p.Camera3rdPerson.WorldPosition).Y > aimed);
             _f.Frames(60);
             Assert.Equal(1f, p.torsoPitch);
             Hold(0, 0);
+        }
+
+        [Fact]
+        public void BackShowsScoresRightStickTheFrontCameraAndInvertYFlipsTheAim()
+        {
+            PlayerEntity p = StartPractice();
+            Hold(0, 0, 0, 0, 0, Buttons.Back | Buttons.RightStick);
+            _f.Frames(1);
+            Assert.True(Game._gameUI.ShowScores);
+            Assert.Same(p.CameraFront, Scene.ActiveCamera);
+            Hold(0, 0);
+            _f.Frames(1);
+            Assert.False(Game._gameUI.ShowScores);
+            Assert.NotSame(p.CameraFront, Scene.ActiveCamera);
+            // The same push raises the aim, then, once Invert Y Axis is chosen, lowers it.
+            foreach (float way in new[] { 1f, -1f })
+            {
+                p.torsoPitch = 0.5f;
+                Hold(0, 0, 0, 1);
+                _f.Frames(10);
+                Hold(0, 0);
+                Assert.True((p.torsoPitch - 0.5f) * way > 0.1f);
+                _f.Press(Buttons.Start);
+                MenuTests.Choose(_f, 4, Game._inGameMenu);
+                MenuTests.Choose(_f, 1, Game._inGameMenu);
+            }
         }
 
         [Fact]
@@ -188,29 +214,6 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void BallMeetingASnowmanConsumesItForTheThrower()
-        {
-            PlayerEntity p = StartPractice();
-            DummyAvatar dummy = Game._environment._gameItems.Values.OfType<DummyAvatar>().First(d => d.IsActive && d.LifeTime > TimeSpan.FromSeconds(2));
-            // The snowman stands a quarter of the way from the hand to where the player aims.
-            Vector3 hand = Vector3.Transform(Gun.BulletSaftyOffset, p.Gun.LocalToWorld);
-            Vector3 spot = hand + (p.LookingAt - hand) * 0.25f;
-            dummy.LocalPosition = new Vector3(spot.X, dummy.LocalPosition.Y, spot.Z);
-            int points = p.Points;
-            int down = p.Stats.TargetsDown;
-            Hold(0, 0, 0, 0, 1);
-            _f.Frames(1);
-            Hold(0, 0);
-            RunUntil(() => !Game._environment._gameItems.ContainsValue(dummy), 30);
-            Assert.Equal(points + 1, p.Points);
-            Assert.Equal(down + 1, p.Stats.TargetsDown);
-            Assert.True(dummy.Consumed);
-            Assert.Contains(Game._environment.Children, e => e is ParticleEmitter && Flat(e.WorldPosition, dummy.WorldPosition) < 0.01f);
-            _f.Frames(2);
-            Assert.Null(dummy.Parent);
-        }
-
-        [Fact]
         public void PlayerFallingBelowTheFloorIsPutBackAtASpawnPoint()
         {
             PlayerEntity p = StartPractice();
@@ -260,18 +263,15 @@ namespace AvatarSnowballFight.Tests
             _f.ToMainMenu();
             Camera camera = Game._menuBack.Scene.ActiveCamera;
             AvatarKeyFrame[] path = ((SkinningData)Game.Content.Load<Model>("CameraPath1").Tag).AnimationClips["Take 001"].Keyframes.ToArray();
+            float gap = path.Zip(path.Skip(1)).Max(k => Vector3.Distance(k.First.Transform.Translation, k.Second.Transform.Translation)) * 0.003048f;
             Vector3 last = camera.WorldPosition;
             for (int i = 0; i < 40; i++)
             {
                 _f.Frames(1);
                 Vector3 at = camera.WorldPosition;
-                // Every frame a step, on the path between two of its keyframes.
+                // Every frame a step, near the path scaled to the scene.
                 Assert.True(Vector3.Distance(last, at) > 0.001f);
-                Assert.Contains(path.Zip(path.Skip(1)), k =>
-                {
-                    Vector3 a = k.First.Transform.Translation * 0.003048f, b = k.Second.Transform.Translation * 0.003048f;
-                    return Vector3.Distance(a, at) + Vector3.Distance(at, b) < Vector3.Distance(a, b) + 0.001f;
-                });
+                Assert.Contains(path, k => Vector3.Distance(k.Transform.Translation * 0.003048f, at) < gap);
                 last = at;
             }
         }

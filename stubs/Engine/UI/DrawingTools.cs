@@ -7,6 +7,9 @@ namespace DRARAVAN.Drawing
 {
     public static class DrawingTools
     {
+        /// <summary>For tests: told of each text drawn, and where.</summary>
+        public static event System.Action<string, Vector2> TextDrawn;
+
         /// <summary>Draws text with an outline of the given thickness, inside a begun SpriteBatch.</summary>
         public static void DrawOutlinedText(SpriteBatch spriteBatch, SpriteFont font, string text, Vector2 position, Color fill, Color outline, int thickness)
         {
@@ -18,6 +21,10 @@ namespace DRARAVAN.Drawing
                 }
             }
             spriteBatch.DrawString(font, text, position, fill);
+            if (TextDrawn != null)
+            {
+                TextDrawn(text, position);
+            }
         }
 
         public static void DrawOutlinedText(SpriteBatch spriteBatch, SpriteFont font, StringBuilder text, Vector2 position, Color fill, Color outline, int thickness)
