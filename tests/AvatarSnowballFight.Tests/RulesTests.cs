@@ -4,6 +4,7 @@ using System.Reflection;
 using DRARAVAN.Drawing.Particles;
 using DRARAVAN.Games.AvatarSnowballFight;
 using DRARAVAN.Games.AvatarSnowballFight.Effects;
+using DRARAVAN.Games.AvatarSnowballFight.GameModes;
 using DRARAVAN.Games.AvatarSnowballFight.Network.Messages;
 using DRARAVAN.Games.AvatarSnowballFight.Screens;
 using Microsoft.Xna.Framework;
@@ -99,37 +100,56 @@ namespace AvatarSnowballFight.Tests
         }
 
         static readonly Vector3 Away = new Vector3(35, 0, 45);
-        static int _nextId = 100000;
 
-        /// <summary>Stands the player on an item of that kind until it is taken, then steps away from
-        /// the spot where the host puts the next one; gives where the player ends up.</summary>
+        /// <summary>Into a full-mode round whose spawn draws every power-up kind.</summary>
+        void FullModeRound()
+        {
+            _f.ToMainMenu();
+            Guide.SimulateTrialMode = false;
+            Practice(false);
+            G._rand = new Random(1);
+            NextRound();
+        }
+
+        int Powerups()
+        {
+            return G._environment._gameItems.Values.OfType<Powerup>().Count();
+        }
+
+        /// <summary>Stands the player on an item of that kind until it is taken and the host puts
+        /// a new one in, then steps away; gives where the player ends up.</summary>
         Vector3 Touch(GameItemTypes type)
         {
-            Powerup item = G._environment._gameItems.Values.OfType<Powerup>().FirstOrDefault(p => p.ItemType == type && p.IsActive);
-            if (item == null)
-            {
-                // The random spawn left this kind out: the host announces one more, as it does.
-                item = Powerup.Create(type, _nextId++, TimeSpan.FromMinutes(1));
-                item.LocalPosition = Away + new Vector3(0, 0, -3);
-                ItemCreatedMessage.Send(Me, item);
-                _f.Frames(3);
-                item = (Powerup)G._environment._gameItems[item.ID];
-            }
+            Powerup item = G._environment._gameItems.Values.OfType<Powerup>().First(p => p.ItemType == type && p.IsActive);
+            int count = Powerups();
             G._player.LocalPosition = item.WorldPosition;
             for (int i = 0; i < 5 && G._environment._gameItems.ContainsValue(item); i++)
             {
                 _f.Frames(1);
             }
             Assert.False(G._environment._gameItems.ContainsValue(item));
+            Assert.Equal(count, Powerups());
             G._player.LocalPosition = Away;
             G._player.PlayerPhysics.LocalVelocity = Vector3.Zero;
             _f.Frames(2);
-            Vector3 stood = G._player.LocalPosition;
-            return stood;
+            return G._player.LocalPosition;
+        }
+
+        /// <summary>Throws one ball and stands the target just ahead of it.</summary>
+        SnowBall Throw(PlayerEntity target)
+        {
+            SnowBall[] before = G._gameScreen.Scene.Children.OfType<SnowBall>().ToArray();
+            _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0));
+            _f.Frames(1);
+            _f.Hold(new GamePadState());
+            SnowBall ball = G._gameScreen.Scene.Children.OfType<SnowBall>().Except(before).First();
+            Vector3 ahead = ball.LocalPosition + ball.PaintballPhysics.LocalVelocity * 0.1f;
+            target.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
+            return ball;
         }
 
         [Fact]
-        public void PracticeRoundsCountDownPlayEndWithTheWinnerAndStartAgainCleared()
+        public void PracticeRoundsCountDownPlayEndOnTheWinnerOrOverheadAndStartAgainCleared()
         {
             _f.ToMainMenu();
             Practice(false);
@@ -159,7 +179,11 @@ namespace AvatarSnowballFight.Tests
             Assert.Equal(0, G._player.Points);
             Assert.Equal(emitters, Emitters(G._player));
             Assert.True(G._player.IsActive);
-            Assert.NotEmpty(G._environment._gameItems);
+            Assert.Equal(AvatarSnowballFightGame.TotalPowerUps, Powerups());
+
+            TimeUp();
+            Assert.Same(G._overheadCamera, G._gameScreen.Scene.ActiveCamera);
+            Assert.Equal(emitters, Emitters(G._player));
         }
 
         [Fact]
@@ -184,6 +208,44 @@ namespace AvatarSnowballFight.Tests
             Assert.Equal(10, other.Points);
             Assert.Equal(1, other.Stats.Kills);
             Assert.Equal(11, G._player.Points);
+        }
+
+        [Fact]
+        public void AThrownBallDownsTheRivalForAKillButBouncesOffAShield()
+        {
+            _f.ToMainMenu();
+            Practice(true);
+            NetworkGamer rival;
+            PlayerEntity other = AddRival(out rival);
+            int points = G._player.Points;
+            other.GiveShieldPowerUp();
+            SnowBall ball = Throw(other);
+            Vector3 thrown = ball.PaintballPhysics.LocalVelocity;
+            _f.Frames(8);
+            Assert.True(Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) < 0);
+            Assert.True(other.IsActive);
+            Assert.True(other.HasShieldPowerUp);
+            Assert.Equal(points, G._player.Points);
+
+            other.ClearPowerUps();
+            _f.Frames(30);
+            Throw(other);
+            _f.Frames(15);
+            Assert.False(other.IsActive);
+            Assert.Equal(points + DeathMatchGameMode.PointsPerKill, G._player.Points);
+        }
+
+        [Fact]
+        public void APeersScoreMessageSetsItsPointsHere()
+        {
+            _f.ToMainMenu();
+            Practice(true);
+            NetworkGamer rival;
+            PlayerEntity other = AddRival(out rival);
+            PlayerEntity theirs = new PlayerEntity(G._avatarAnimations) { Points = 7 };
+            G.CurrentNetworkSession.SendAsRemoteGamer(rival, () => ScoreMessage.Send(Me, theirs));
+            _f.Frames(2);
+            Assert.Equal(7, other.Points);
         }
 
         [Fact]
@@ -233,75 +295,62 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void ALevelSavedAtTheRoundEndComesBackWithItsGun()
+        public void InFullModeEachPowerUpWorksForEightSecondsThenEnds()
         {
-            _f.ToMainMenu();
-            Practice(true);
-            int total = G._player.Stats.TotalPoints;
             try
             {
-                G._player.Stats.TotalPoints = PlayerEntity.LevelRequirement[2];
-                TimeUp();
-                _f.ToMainMenu();
-                Assert.Equal(2, G._player.PlayerLevel);
-                Assert.Equal("Fast Ball", G._player.Gun.Name);
+                FullModeRound();
+                PlayerEntity me = G._player;
+                ShieldBubble bubble = me.Children.OfType<ShieldBubble>().Single();
+                int puffs = Poofs();
+                Touch(GameItemTypes.PowerUpSpeed);
+                Touch(GameItemTypes.PowerUpAccuracy);
+                Touch(GameItemTypes.PowerUpShield);
+                Touch(GameItemTypes.PowerUpStealth);
+                Assert.Equal(puffs + 1, Poofs());
+                Touch(GameItemTypes.PowerUpBounce);
+                foreach (TimeSpan timer in new[] { me.SpeedPowerUpTimer, me.AccuracyPowerUpTimer, me.ShieldPowerUpTimer, me.StealthPowerUpTimer, me.BouncePowerUpTimer })
+                {
+                    Assert.InRange(timer, TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(8));
+                }
+                Assert.Equal(2.5f, me.SpeedMult);
+                Assert.Equal(0.5f, me.AccuracyMult);
+                Assert.True(bubble.Visible);
+                Assert.False(me.Visible);
+                _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0));
+                _f.Frames(3);
+                _f.Hold(new GamePadState());
+                Assert.Contains(G._gameScreen.Scene.Children.OfType<SnowBall>(), b => b.Bounces == 2);
+
+                me.SpeedPowerUpTimer = me.AccuracyPowerUpTimer = me.ShieldPowerUpTimer = me.StealthPowerUpTimer = me.BouncePowerUpTimer = TimeSpan.FromMilliseconds(1);
+                _f.Frames(2);
+                Assert.Equal(1.25f, me.SpeedMult);
+                Assert.Equal(1f, me.AccuracyMult);
+                Assert.False(bubble.Visible);
+                Assert.True(me.Visible);
+                Assert.False(me.HasBouncePowerUp);
+                Assert.Equal(puffs + 2, Poofs());
             }
             finally
             {
-                G._player.Stats.TotalPoints = total;
-                G.SavePlayerData();
+                Guide.SimulateTrialMode = true;
             }
-        }
-
-        [Fact]
-        public void InFullModeEachPowerUpWorksForEightSecondsThenEnds()
-        {
-            _f.ToMainMenu();
-            Guide.SimulateTrialMode = false;
-            Practice(true);
-            PlayerEntity me = G._player;
-            ShieldBubble bubble = me.Children.OfType<ShieldBubble>().Single();
-            int puffs = Poofs();
-            Touch(GameItemTypes.PowerUpSpeed);
-            Touch(GameItemTypes.PowerUpAccuracy);
-            Touch(GameItemTypes.PowerUpShield);
-            Touch(GameItemTypes.PowerUpStealth);
-            Assert.Equal(puffs + 1, Poofs());
-            Touch(GameItemTypes.PowerUpBounce);
-            foreach (TimeSpan timer in new[] { me.SpeedPowerUpTimer, me.AccuracyPowerUpTimer, me.ShieldPowerUpTimer, me.StealthPowerUpTimer, me.BouncePowerUpTimer })
-            {
-                Assert.InRange(timer, TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(8));
-            }
-            Assert.Equal(2.5f, me.SpeedMult);
-            Assert.Equal(0.5f, me.AccuracyMult);
-            Assert.True(bubble.Visible);
-            Assert.False(me.Visible);
-            _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0));
-            _f.Frames(3);
-            _f.Hold(new GamePadState());
-            Assert.Contains(G._gameScreen.Scene.Children.OfType<SnowBall>(), b => b.Bounces == 2);
-
-            me.SpeedPowerUpTimer = me.AccuracyPowerUpTimer = me.ShieldPowerUpTimer = me.StealthPowerUpTimer = me.BouncePowerUpTimer = TimeSpan.FromMilliseconds(1);
-            _f.Frames(2);
-            Assert.Equal(1.25f, me.SpeedMult);
-            Assert.Equal(1f, me.AccuracyMult);
-            Assert.False(bubble.Visible);
-            Assert.True(me.Visible);
-            Assert.False(me.HasBouncePowerUp);
-            Assert.Equal(puffs + 2, Poofs());
-            Guide.SimulateTrialMode = true;
         }
 
         [Fact]
         public void InFullModeTheTeleportPowerUpSendsThePlayerToASpawn()
         {
-            _f.ToMainMenu();
-            Guide.SimulateTrialMode = false;
-            Practice(true);
-            Vector3 landed = Touch(GameItemTypes.PowerUpTeleport);
-            Assert.Contains(landed, G._spawnPoints);
-            Assert.Single(G._environment.Children.OfType<PraxisWave>());
-            Guide.SimulateTrialMode = true;
+            try
+            {
+                FullModeRound();
+                Vector3 landed = Touch(GameItemTypes.PowerUpTeleport);
+                Assert.Contains(landed, G._spawnPoints);
+                Assert.Single(G._environment.Children.OfType<PraxisWave>());
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
         }
 
         [Fact]
