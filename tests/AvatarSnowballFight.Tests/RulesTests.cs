@@ -107,8 +107,16 @@ namespace AvatarSnowballFight.Tests
             _f.ToMainMenu();
             Guide.SimulateTrialMode = false;
             Practice(false);
+            Random random = G._rand;
             G._rand = new Random(1);
-            NextRound();
+            try
+            {
+                NextRound();
+            }
+            finally
+            {
+                G._rand = random;
+            }
         }
 
         int Powerups()
