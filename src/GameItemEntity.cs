@@ -188,14 +188,13 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     }
                     break;
                 case States.Active:
+                    DoActive(gameTime);
                     // A lifetime of zero or less is never counted down, so such an item stays
                     // active until it is killed explicitly.
                     if (LifeTime > TimeSpan.Zero)
                     {
                         LifeTime -= gameTime.ElapsedGameTime;
-                        // Strictly less than zero, so a lifetime landing exactly on zero stops
-                        // counting without sending the expiry message.
-                        if (LifeTime < TimeSpan.Zero)
+                        if (LifeTime <= TimeSpan.Zero)
                         {
                             LifeTime = TimeSpan.Zero;
                             // Only the host announces expiry; other peers wait for the consumed

@@ -38,7 +38,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         private static SmokePuffEffect _whitePuffEffect = new SmokePuffEffect();
         private static DustWaveEffect _dustWaveEffect = new DustWaveEffect();
         private static ParticleEffect _starEffect = AvatarSnowballFightGame.Instance.Content.Load<ParticleEffect>("SnowFlakeFlow");
-        private static TimeSpan _footStepTimer= TimeSpan.FromSeconds(0);
+        private TimeSpan _footStepTimer= TimeSpan.FromSeconds(0);
 
         private ParticleEmitter[] _streakEmitters = new ParticleEmitter[3];
         public AudioEmitter Emitter = new AudioEmitter();
@@ -827,8 +827,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             }
             if (IsMoving&&IsActive)
             {
-                // The footstep timer runs at animation speed, so faster gaits step more often. The
-                // field is static, so all players share one step cadence.
+                // The footstep timer runs at animation speed, so faster gaits step more often.
                 _footStepTimer-=TimeSpan.FromSeconds(gameTime.ElapsedGameTime.TotalSeconds*AnimationSpeed);
                 if(_footStepTimer<=TimeSpan.Zero)
                 {
@@ -1120,9 +1119,11 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             try
             {
                 Profile = _gamer.EndGetProfile(result);
-                System.IO.Stream stream = Profile.GetGamerPicture();
-                GamerPicture = Texture2D.FromStream(
-                    AvatarSnowballFightGame.Instance.GraphicsDevice, stream);
+                using (System.IO.Stream stream = Profile.GetGamerPicture())
+                {
+                    GamerPicture = Texture2D.FromStream(
+                        AvatarSnowballFightGame.Instance.GraphicsDevice, stream);
+                }
             }
             catch
             {

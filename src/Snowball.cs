@@ -197,8 +197,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                 //bounce
                 LocalPosition = _lastPosition;
                 PaintballPhysics.Reflect(collsionPlane.Normal,1);
-                // Set after a bounce; it is cleared at the start of the next collision pass
-                // without skipping that pass.
+                // Set after a bounce, so the next collision pass is skipped.
                 _noCollideFrame = true;
 
                 DRARAVAN.Audio.SoundManager.Instance.PlayInstance("Ricochet", AvatarSnowballFightGame.Instance.Listener, Emitter);
@@ -320,8 +319,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             //skip collsion frame from reflection
             if (_noCollideFrame)
             {
-
                 _noCollideFrame = false;
+                return;
             }
             Entity collidedWith = null;
             Plane collsionPlane = new Plane();

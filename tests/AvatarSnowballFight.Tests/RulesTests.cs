@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using DRARAVAN.Drawing;
 using DRARAVAN.Drawing.Particles;
 using DRARAVAN.Games.AvatarSnowballFight;
 using DRARAVAN.Games.AvatarSnowballFight.Effects;
@@ -167,8 +169,23 @@ namespace AvatarSnowballFight.Tests
             Assert.InRange(review.reviewTime, TimeSpan.FromSeconds(10), left - TimeSpan.FromSeconds(0.49));
             Assert.False(G._gameUI.ChooseGunMode);
             review.reviewTime = TimeSpan.FromSeconds(9.5);
-            _f.Frames(1);
+            int total = G._player.Stats.TotalPoints;
+            List<string> shown = new List<string>();
+            Action<string, Vector2> seen = (text, at) => shown.Add(text);
+            G._player.Stats.TotalPoints = PlayerEntity.LevelRequirement[1] + 200;
+            DrawingTools.TextDrawn += seen;
+            try
+            {
+                _f.Frames(1);
+            }
+            finally
+            {
+                DrawingTools.TextDrawn -= seen;
+                G._player.Stats.TotalPoints = total;
+            }
             Assert.True(G._gameUI.ChooseGunMode);
+            // The summary counts the points left to the next level's requirement.
+            Assert.Contains(" " + (PlayerEntity.LevelRequirement[2] - PlayerEntity.LevelRequirement[1] - 200), shown);
 
             NextRound();
             Assert.True(G._gameMode.IsTimed);
@@ -219,18 +236,44 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void AThrownBallDownsTheRivalForAKillButBouncesOffAShield()
+        public void ABallHitsASnowmanBesideTheThrowerDownsTheRivalForAKillButBouncesOffAShield()
         {
             _f.ToMainMenu();
             Practice(true);
+            _f.Frames(30);
+            // A snowman between the thrower and where the ball appears is hit by the first frame's scan.
+            Gun gun = G._player.Gun;
+            Vector3 tip = (Vector3)typeof(Gun).GetField("BarrelTipLocation", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gun);
+            Vector3 beside = Vector3.Lerp(G._player.LocalPosition, Vector3.Transform(tip + Gun.BulletSaftyOffset, gun.LocalToWorld), 0.25f);
+            DummyAvatar snowman = G._environment._gameItems.Values.OfType<DummyAvatar>().First();
+            snowman.LocalPosition = new Vector3(beside.X, 0, beside.Z);
+            _f.Hold(new GamePadState(Vector2.Zero, Vector2.Zero, 0, 1, 0));
+            _f.Frames(1);
+            _f.Hold(new GamePadState());
+            _f.Frames(1);
+            Assert.False(G._environment._gameItems.ContainsValue(snowman));
+            Assert.Equal(1, G._player.Points);
+
             NetworkGamer rival;
             PlayerEntity other = AddRival(out rival);
+            _f.Frames(30);
             int points = G._player.Points;
             other.GiveShieldPowerUp();
             SnowBall ball = Throw(other);
             Vector3 thrown = ball.PaintballPhysics.LocalVelocity;
-            _f.Frames(8);
+            for (int i = 0; i < 8 && Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) > 0; i++)
+            {
+                _f.Frames(1);
+            }
             Assert.True(Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) < 0);
+            // The frame after a bounce checks no hits, so the shield just ahead on the way back doesn't turn the ball again yet.
+            Vector3 back = ball.PaintballPhysics.LocalVelocity;
+            back.Y = 0;
+            Vector3 ahead = ball.LocalPosition + Vector3.Normalize(back) * 0.8f;
+            other.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
+            _f.Frames(1);
+            Assert.True(Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) < 0);
+            _f.Frames(7);
             Assert.True(other.IsActive);
             Assert.True(other.HasShieldPowerUp);
             Assert.Equal(points, G._player.Points);
@@ -244,16 +287,18 @@ namespace AvatarSnowballFight.Tests
         }
 
         [Fact]
-        public void APeersScoreMessageSetsItsPointsHere()
+        public void APeersScoreMessageSetsItsPointsAndKillsHere()
         {
             _f.ToMainMenu();
             Practice(true);
             NetworkGamer rival;
             PlayerEntity other = AddRival(out rival);
             PlayerEntity theirs = new PlayerEntity(G._avatarAnimations) { Points = 7 };
+            theirs.Stats.Kills = 2;
             G.CurrentNetworkSession.SendAsRemoteGamer(rival, () => ScoreMessage.Send(Me, theirs));
             _f.Frames(2);
             Assert.Equal(7, other.Points);
+            Assert.Equal(2, other.Stats.Kills);
         }
 
         [Fact]

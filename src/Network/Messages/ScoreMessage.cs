@@ -54,7 +54,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Network.Messages
                 Instance = new ScoreMessage();
             }
 
-            Instance.totalKills = 0;
+            Instance.totalKills = player.Stats.Kills;
             Instance.totalPoints = player.Stats.TotalPoints;
             Instance.points = player.Points;
             Instance.AccuracyTime = player.AccuracyPowerUpTimer;
