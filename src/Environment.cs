@@ -146,7 +146,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                         {
                             shad = new ShadowEntity();
                             shad.AlphaSort = true;
-                            shad.DrawPriority = 5;
+                            shad.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Shadows;
                             // Shadows are children of this entity; they are neither players nor
                             // items, so this loop skips them.
                             Children.Add(shad);
@@ -184,7 +184,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                         {
                             shad = new ShadowEntity();
                             shad.AlphaSort = true;
-                            shad.DrawPriority = 5;
+                            shad.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Shadows;
                             Children.Add(shad);
                             _shadows.Add(shad);
                         }
@@ -257,16 +257,14 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _collsion = collsionModel;
             groundEnt = new Ground(envModel);
             groundAlpha = new GroundAlpha(envAlpha);
-            // Draw priorities across the scene: sky -5, ground -3, alpha ground -2, snow 4,
-            // shadows 5.
-            groundEnt.DrawPriority = -3;
-            groundAlpha.DrawPriority = -2;
+            groundEnt.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Environment;
+            groundAlpha.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.EnvironmentAlpha;
 
 
             _snowEmmiter = _snowEffect.CreateEmitter(AvatarSnowballFightGame.Instance);
 
             ModelEntity sky = new ModelEntity(skyModel);
-            sky.DrawPriority = -5;
+            sky.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Sky;
 
             Children.Add(sky);
             Children.Add(_snowEmmiter);
@@ -278,7 +276,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             // A 75 by 100 sheet at height 15, rotated 90 degrees about X.
             _snowEmmiter.EmitterSize = new Vector3(75, 0, 100);
             _snowEmmiter.Emitting = true;
-            _snowEmmiter.DrawPriority = 4;
+            _snowEmmiter.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Snow;
             // Pre-simulated for 20 seconds so snow is already falling when the scene first shows.
             _snowEmmiter.AdvanceEffect(TimeSpan.FromSeconds(20));
             Collidee = true;

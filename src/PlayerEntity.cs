@@ -119,7 +119,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         /// </summary>
         private void Setup()
         {
-            DrawPriority = -4;
+            DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Player;
             Stats.DateRecorded = DateTime.UtcNow;
             Stats.TimeOfPurchase = DateTime.MaxValue;
             Stats.LastGameTime = DateTime.UtcNow;

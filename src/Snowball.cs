@@ -94,7 +94,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         {
             _color = color;
             _trailEmmiter = _trailEffect.CreateEmitter(AvatarSnowballFightGame.Instance);
-            _trailEmmiter.DrawPriority = 1;
+            _trailEmmiter.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Effects;
             _trailEmmiter.EntityColor = color;
             _trailEmmiter.Emitting = true;
             this.Children.Add(_trailEmmiter);

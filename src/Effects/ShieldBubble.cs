@@ -16,7 +16,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Effects
         public ShieldBubble()
             : base(AvatarSnowballFightGame.Instance._shieldBubbleModel)
         {
-            DrawPriority = 3;
+            DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Shield;
             LocalScale = new Vector3(1f, 1f, 1f);
             AlphaSort = true;
             // Every mesh effect must be a BasicEffect or the cast throws. The 0.5 alpha is written

@@ -45,13 +45,13 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
             _snowEmmiter.LocalRotation = Quaternion.CreateFromAxisAngle(Vector3.UnitX, Angle.FromDegrees(90).Radians);
             _snowEmmiter.EmitterSize = new Vector3(75, 0, 100);
             _snowEmmiter.Emitting = true;
-            _snowEmmiter.DrawPriority = 4;
+            _snowEmmiter.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Snow;
             _snowEmmiter.AdvanceEffect(TimeSpan.FromSeconds(20));
 
             _environment = new Ground(env);
 
             ModelEntity sky = new ModelEntity(skyModel);
-            sky.DrawPriority = -5;
+            sky.DrawPriority = (int)AvatarSnowballFightGame.DrawPriorities.Sky;
             Scene.Children.Add(sky);
 
             Scene.Children.Add(_environment);
