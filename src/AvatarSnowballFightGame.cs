@@ -345,8 +345,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         #endregion
         #region Model Components
 
-        public Vector3[] _spawnPoints = new Vector3[50];
-        public Vector3[] _powerUpSpawnPoints = new Vector3[200];
+        public Vector3[] _spawnPoints = new Vector3[SpawnPointTotal];
+        public Vector3[] _powerUpSpawnPoints = new Vector3[PowerUpSpawnPointTotal];
         Model _arenaVisual;
         Model _arenaAlpha;
         Model _cameraPath1;
@@ -1374,9 +1374,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
             ButtonControl pracMode = new ButtonControl("Practice Mode", _gameFont);
 
-            // IDs are cast to MainMenuItems. 0 is PracticeOffline, 2 is Controls, 3 is Purchase,
-            // and 4 is Highscores.
-            pracMode.ID = 0;
+            pracMode.ID = (int)MainMenuItems.PracticeOffline;
             pracMode.Color = Color.White;
             pracMode.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(pracMode);
@@ -1389,7 +1387,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _mainMenu.Controls.Add(playOnlineControl);
             
             ButtonControl control = new ButtonControl("Controls", _gameFont);
-            control.ID = 2;
+            control.ID = (int)MainMenuItems.Controls;
             control.Color = Color.White;
             control.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(control);
@@ -1397,7 +1395,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
             purchaseControl = new ButtonControl("Purchase Now", _gameFont);
 
-            purchaseControl.ID = 3;
+            purchaseControl.ID = (int)MainMenuItems.Purchase;
             purchaseControl.Color = Color.White;
             purchaseControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(purchaseControl);
@@ -1405,7 +1403,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             highSchoresControl = new ButtonControl("Top Players", _gameFont);
 
 
-            highSchoresControl.ID = 4;
+            highSchoresControl.ID = (int)MainMenuItems.Highscores;
             highSchoresControl.Color = Color.White;
             highSchoresControl.SelectedColor = Color.Red;
             _mainMenu.Controls.Add(highSchoresControl);
@@ -1417,24 +1415,22 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
             inGamePurchaseControl = new ButtonControl("Purchase Now", _gameFont);
          
-           // IDs are cast to InGameMenuItems. 0 is Purchase, 1 is ReturnToGame, 2 is Controls, 3
-           // is ExitGame, 4 is Invite, and 5 is InvertControls. The list order shown on screen
-           // differs from the ID order.
-           inGamePurchaseControl.ID = 0;
+           // The list order shown on screen differs from the ID order.
+           inGamePurchaseControl.ID = (int)InGameMenuItems.Purchase;
            inGamePurchaseControl.Color = Color.White;
            inGamePurchaseControl.SelectedColor = Color.Red;
            _inGameMenu.Controls.Add(inGamePurchaseControl);
            
 
            ButtonControl backcontrol = new ButtonControl("Return To Game", _gameFont);
-           backcontrol.ID = 1;
+           backcontrol.ID = (int)InGameMenuItems.ReturnToGame;
            backcontrol.Color = Color.White;
            backcontrol.SelectedColor = Color.Red;
            _inGameMenu.Controls.Add(backcontrol);
            
 
            ButtonControl controls = new ButtonControl("Controls", _gameFont);
-           controls.ID = 2;
+           controls.ID = (int)InGameMenuItems.Controls;
            controls.Color = Color.White;
            controls.SelectedColor = Color.Red;
            _inGameMenu.Controls.Add(controls);
@@ -1442,7 +1438,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
             inGameInviteControl = new ButtonControl("Invite Friends", _gameFont);
 
-           inGameInviteControl.ID = 4;
+           inGameInviteControl.ID = (int)InGameMenuItems.Invite;
            inGameInviteControl.Color = Color.White;
            inGameInviteControl.SelectedColor = Color.Red;
 
@@ -1453,7 +1449,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
 
 
-           invertControlsMenu.ID = 5;
+           invertControlsMenu.ID = (int)InGameMenuItems.InvertControls;
            invertControlsMenu.Color = Color.White;
            invertControlsMenu.SelectedColor = Color.Red;
            _inGameMenu.Controls.Add(invertControlsMenu);
@@ -1462,7 +1458,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
            ButtonControl exitControl = new ButtonControl("Exit To Menu", _gameFont);
 
 
-           exitControl.ID = 3;
+           exitControl.ID = (int)InGameMenuItems.ExitGame;
            exitControl.Color = Color.White;
            exitControl.SelectedColor = Color.Red;
            _inGameMenu.Controls.Add(exitControl);

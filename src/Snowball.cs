@@ -418,8 +418,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     //do a capsule check against player
                     
                     Capsule c = new Capsule(new LineF3D(entity.LocalPosition +
-                        new Vector3(0, .5f, 0), entity.LocalPosition + new Vector3(0, plr.AvatarHeight-1, 0)),
-                        .5f);
+                        new Vector3(0, PlayerEntity.CollsionRadius, 0), entity.LocalPosition + new Vector3(0, plr.AvatarHeight-1, 0)),
+                        PlayerEntity.CollsionRadius);
                     float? st, en;
                     if (!(c.Contains(_lastPosition)))
                     {

@@ -157,10 +157,10 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
                     }
                 }
 
-                // Previews the gun of the next level; past level 5 it wraps to gun 0.
+                // Previews the gun of the next level; past the last level it wraps to gun 0.
                 int level = _game._player.PlayerLevel + 1;
 
-                if (level > 5)
+                if (level > PlayerEntity.MaxPlayerLevels)
                 {
                     level = 0;
                 }
