@@ -549,22 +549,22 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                         }
                     }
 
-                    if (_sendHighScoresDescTimer > TimeSpan.Zero)
+                    if (_sendHighScoresTimer > TimeSpan.Zero)
                     {
                         // During the review state the pending high score send is cut short and
                         // goes out this frame.
                         if (CurrentGameState is ReviewState)
                         {
-                            _sendHighScoresDescTimer = TimeSpan.Zero;
+                            _sendHighScoresTimer = TimeSpan.Zero;
                         }
                         else
                         {
-                            _sendHighScoresDescTimer -= e.GameTime.ElapsedGameTime;
+                            _sendHighScoresTimer -= e.GameTime.ElapsedGameTime;
                         }
 
-                        if (_sendHighScoresDescTimer <= TimeSpan.Zero)
+                        if (_sendHighScoresTimer <= TimeSpan.Zero)
                         {
-                            _sendHighScoresDescTimer = TimeSpan.Zero;
+                            _sendHighScoresTimer = TimeSpan.Zero;
                             SendHighScores();
                         }
                     }
@@ -1031,28 +1031,28 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _player.IsActive = true;
             _player.ResetActions();
 
-            PlayerEntity porOut=null;
+            PlayerEntity netPlayer=null;
             foreach (NetworkGamer g in this.CurrentNetworkSession.AllGamers)
             {
-                if (_netPlayers.TryGetValue(g, out porOut))
+                if (_netPlayers.TryGetValue(g, out netPlayer))
                 {
-                    porOut.ShowStars(false);
-                    porOut.Points = 0;
-                    porOut.Stats.Kills = 0;
-                    porOut.ClearPowerUps();
-                    if (!this._gameScreen.Scene.Children.Contains(porOut))
+                    netPlayer.ShowStars(false);
+                    netPlayer.Points = 0;
+                    netPlayer.Stats.Kills = 0;
+                    netPlayer.ClearPowerUps();
+                    if (!this._gameScreen.Scene.Children.Contains(netPlayer))
                     {
-                        this._gameScreen.Scene.Children.Add(porOut);
+                        this._gameScreen.Scene.Children.Add(netPlayer);
                     }
                     // The local entry replaces _player, then the gamer is given a random spawn and
                     // told to teleport in place so peers see the same position.
                     if (g.IsLocal)
                     {
-                        _player = porOut;
+                        _player = netPlayer;
                         _player.LocalPosition = GetRandomSpawnPoint();
                         _player.LocalRotation = GetRandomRotation();
-                        TeleportToRandomSpawn(porOut, false, true);
-                        this._gameScreen.Scene.ActiveCamera = porOut.ActiveCamera;
+                        TeleportToRandomSpawn(netPlayer, false, true);
+                        this._gameScreen.Scene.ActiveCamera = netPlayer.ActiveCamera;
                     }
                 }
             }
@@ -1256,17 +1256,17 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             }
 
             _spawnPoints = _allPoints.ToArray();
-            List<Vector3> _allPoints2 = new List<Vector3>();
+            List<Vector3> _allItemPoints = new List<Vector3>();
             foreach (ModelBone bone in model.Bones)
             {
                 // look for bones starting with IS
                 if (!String.IsNullOrEmpty(bone.Name) && bone.Name.StartsWith("IS_"))
                 {
-                    _allPoints2.Add(Vector3.Transform(Vector3.Zero, bone.Transform));
+                    _allItemPoints.Add(Vector3.Transform(Vector3.Zero, bone.Transform));
                 }
             }
 
-            _powerUpSpawnPoints = _allPoints2.ToArray();
+            _powerUpSpawnPoints = _allItemPoints.ToArray();
         }
 
         private void LoadPlayContent( )
@@ -1721,7 +1721,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         #endregion
         #region Update
         TimeSpan _sendAvatarDescTimer = TimeSpan.Zero;
-        TimeSpan _sendHighScoresDescTimer = TimeSpan.Zero;
+        TimeSpan _sendHighScoresTimer = TimeSpan.Zero;
 
         private void SendDelayedAvatarDescription()
         {
@@ -1739,12 +1739,12 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
         private void SendDelayedHighScores()
         {
-            if (_sendHighScoresDescTimer <= TimeSpan.Zero)
+            if (_sendHighScoresTimer <= TimeSpan.Zero)
             {
                 int index = GetGamerNetworkIndex();
                 // Same staggering as the avatar description: 0.1 s plus half a second per position
                 // in AllGamers, and an active timer is not restarted.
-                _sendHighScoresDescTimer = TimeSpan.FromSeconds(0.1f + (0.5f * index));
+                _sendHighScoresTimer = TimeSpan.FromSeconds(0.1f + (0.5f * index));
             }
         }
 
@@ -1902,7 +1902,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         private PlayerEntity AddNetworkGamer(NetworkGamer gamer)
         {
             Color paintColor = GetPaintColor();
-            PlayerEntity network;
+            PlayerEntity player;
             if (gamer.IsLocal)
             {
                 LocalNetworkGamer locGamer = (LocalNetworkGamer)gamer;
@@ -1913,37 +1913,37 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     return null;//We'll use that gamer later.  Just return if we've colored.
                 }
 
-                network = _player;
+                player = _player;
             }
             else
             {
-                network = new PlayerEntity(_avatarAnimations);
+                player = new PlayerEntity(_avatarAnimations);
             }
 
-            network.Connect(gamer, paintColor);
-            if (_player != network)
+            player.Connect(gamer, paintColor);
+            if (_player != player)
             {
                 // Remote players start far outside the arena until their first teleport or update
                 // moves them in.
-                network.LocalPosition = new Vector3(1000, 1000, 1000);
+                player.LocalPosition = new Vector3(1000, 1000, 1000);
             }
             else
             {
-                network.LocalPosition = GetRandomSpawnPoint();
-                network.LocalRotation = GetRandomRotation();
+                player.LocalPosition = GetRandomSpawnPoint();
+                player.LocalRotation = GetRandomRotation();
             }
             // Assigning by key means a gamer that joins twice replaces its entity instead of
             // throwing.
-            _netPlayers[gamer] = network;
+            _netPlayers[gamer] = player;
 
             // The entity is detached here. The caller adds it to the scene only while a round is
             // playing, and StartRound adds it otherwise.
-            if (network.Parent != null)
+            if (player.Parent != null)
             {
-                network.RemoveFromParent();
+                player.RemoveFromParent();
             }
 
-            return network;
+            return player;
         }
 
         private PlayerEntity GetPlayerFromID(byte id)
@@ -2234,9 +2234,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             {
                 if (message.Sender.IsLocal)
                     return;
-                PlayerUpdateMessage player = (PlayerUpdateMessage)message;
+                PlayerUpdateMessage update = (PlayerUpdateMessage)message;
 
-                player.Apply(entity);
+                update.Apply(entity);
             }
             else if (message is PlayerHitMessage)
             {

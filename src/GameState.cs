@@ -21,7 +21,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
     {
         static readonly TimeSpan sendStateDelay = TimeSpan.FromSeconds(1.0);
         protected AvatarSnowballFightGame Game;
-        TimeSpan lastGameStateSend = TimeSpan.Zero;
+        TimeSpan timeToNextStateSend = TimeSpan.Zero;
         public GameState(AvatarSnowballFightGame game)
         {
             Game = game;
@@ -31,10 +31,10 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         {
             // The countdown starts at zero, so the first Update sends immediately. Non-hosts also
             // reset the timer but send nothing.
-            lastGameStateSend -= gameTime.ElapsedGameTime;
-            if (lastGameStateSend <= TimeSpan.Zero)
+            timeToNextStateSend -= gameTime.ElapsedGameTime;
+            if (timeToNextStateSend <= TimeSpan.Zero)
             {
-                lastGameStateSend = sendStateDelay;
+                timeToNextStateSend = sendStateDelay;
                 // Gamer is null before the player joins a session.
                 if (Game._player.Gamer != null && Game._player.Gamer.IsHost)
                 {

@@ -290,21 +290,21 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
             GameTime gameTime,
             Viewport viewport)
         {
-            List<string> lines1 = new List<string>();
-            List<string> lines2 = new List<string>();
+            List<string> labels = new List<string>();
+            List<string> values = new List<string>();
 
             int currentLevel = _game._player.PlayerLevel;
             int nextLevel = currentLevel + 1;
 
-            lines1.Add("Current Level: ");
+            labels.Add("Current Level: ");
             // Level is shown one-based.
-            lines2.Add(nextLevel.ToString());
+            values.Add(nextLevel.ToString());
 
-            lines1.Add("Total Points: ");
-            lines2.Add(_game._player.Stats.TotalPoints.ToString());
+            labels.Add("Total Points: ");
+            values.Add(_game._player.Stats.TotalPoints.ToString());
 
-            lines1.Add("Current Skill: ");
-            lines2.Add(_game._player.Gun.Name);
+            labels.Add("Current Skill: ");
+            values.Add(_game._player.Gun.Name);
 
             float percent = 1;
 
@@ -324,11 +324,11 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
                 string pointDifString = " " + pointDif;
 
-                lines1.Add("Point to Next Level: ");
-                lines2.Add(pointDifString);
+                labels.Add("Point to Next Level: ");
+                values.Add(pointDifString);
 
-                lines1.Add("Next Skill: ");
-                lines2.Add(_selectedGun.Name);
+                labels.Add("Next Skill: ");
+                values.Add(_selectedGun.Name);
             }
 
             Rectangle titleSafeArea = viewport.TitleSafeArea;
@@ -348,9 +348,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
             // Label column width is the widest label; row height comes from the last label
             // measured.
-            for (int i = 0; i < lines1.Count; i++)
+            for (int i = 0; i < labels.Count; i++)
             {
-                Vector2 size = _UIFont.MeasureString(lines1[i]);
+                Vector2 size = _UIFont.MeasureString(labels[i]);
 
                 if (size.X > sectionX)
                 {
@@ -373,11 +373,11 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
             float LineY = sectionY;
 
-            for (int i = 0; i < lines1.Count; i++)
+            for (int i = 0; i < labels.Count; i++)
             {
-                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, lines1[i], new Vector2(titleSafeArea.Left, titleSafeArea.Top + LineY), Color.White, Color.Black, 2);
+                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, labels[i], new Vector2(titleSafeArea.Left, titleSafeArea.Top + LineY), Color.White, Color.Black, 2);
 
-                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, lines2[i], new Vector2(titleSafeArea.Left + sectionX, titleSafeArea.Top + LineY), Color.Red, Color.Black, 2);
+                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, values[i], new Vector2(titleSafeArea.Left + sectionX, titleSafeArea.Top + LineY), Color.Red, Color.Black, 2);
 
                 LineY += sectionY;
             }
@@ -445,14 +445,14 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
                 if (p.Profile != null)
                 {
-                    float size2 = _smallFont.LineSpacing * 0.90f;
-                    float offset = (_smallFont.LineSpacing - size2);
+                    float pictureSize = _smallFont.LineSpacing * 0.90f;
+                    float offset = (_smallFont.LineSpacing - pictureSize);
 
                     if (p.GamerPicture != null)
                     {
                         // The gamer picture sits one line height left of the name, at 90% of the
                         // line height.
-                        spriteBatch.Draw(p.GamerPicture, new Rectangle((int)(x - _smallFont.LineSpacing), (int)(y + offset), (int)(size2), (int)(size2)), Color.White);
+                        spriteBatch.Draw(p.GamerPicture, new Rectangle((int)(x - _smallFont.LineSpacing), (int)(y + offset), (int)(pictureSize), (int)(pictureSize)), Color.White);
                     }
                 }
 
@@ -522,8 +522,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
                     _builder.Length = 0;
                     _builder.Append("Score: ").Append(ToString(_game._player.Points));
-                    var vector2 = _UIFont.MeasureString(_builder);
-                    DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _builder, new Vector2(titleSafeArea.Right - vector2.X, titleSafeArea.Top), Color.White, Color.Black, 2);
+                    var textSize = _UIFont.MeasureString(_builder);
+                    DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _builder, new Vector2(titleSafeArea.Right - textSize.X, titleSafeArea.Top), Color.White, Color.Black, 2);
 
                     if (_game._gameMode.IsTimed)
                     {
@@ -533,9 +533,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
                         // Minutes and Seconds are components, so 1:05:30 shows as 05:30.
                         _builder.Append(ToString00(timeRemaining.Minutes)).Append(":").Append(ToString00(timeRemaining.Seconds));
 
-                        vector2 = _UIFont.MeasureString(_builder);
+                        textSize = _UIFont.MeasureString(_builder);
 
-                        float offsetX = titleSafeArea.Left + (titleSafeArea.Width / 2) - (vector2.X) / 2;
+                        float offsetX = titleSafeArea.Left + (titleSafeArea.Width / 2) - (textSize.X) / 2;
 
                         DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _builder, new Vector2(offsetX, titleSafeArea.Top), Color.White, Color.Black, 2);
                     }
@@ -559,8 +559,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
                 _builder.Length = 0;
                 _builder.Append("Next Round In: ").Append(ToString(seconds));
 
-                var vector2 = _UIFont.MeasureString(_builder);
-                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _builder, new Vector2(titleSafeArea.Left, titleSafeArea.Bottom - vector2.Y), Color.White, Color.Black, 2);
+                var textSize = _UIFont.MeasureString(_builder);
+                DrawingTools.DrawOutlinedText(spriteBatch, _UIFont, _builder, new Vector2(titleSafeArea.Left, titleSafeArea.Bottom - textSize.Y), Color.White, Color.Black, 2);
 
                 // Gun choice screen first; otherwise practice shows the controls and other games
                 // the score list.

@@ -75,15 +75,15 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
             Matrix[] bones = _animationPlayer.GetWorldTransforms();
 
 
-            Matrix row0 = bones[0];
+            Matrix pathBone = bones[0];
 
             // Rebuilt from the bone's position and forward with Vector3.Up, so any roll in the
             // path is dropped and the camera stays level.
-            Matrix mbl = Matrix.CreateWorld(row0.Translation, row0.Forward, Vector3.Up);
+            Matrix cameraWorld = Matrix.CreateWorld(pathBone.Translation, pathBone.Forward, Vector3.Up);
             Vector3 s;
             Vector3 p;
             Quaternion r;
-            mbl.Decompose(out s, out r, out p);
+            cameraWorld.Decompose(out s, out r, out p);
 
             // Path units are scaled by 0.003048: a point 1000 units out places the camera 3.048
             // units away.
