@@ -1082,7 +1082,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             Viewport port = e.Device.Viewport;
             Rectangle r = port.TitleSafeArea;
             // Sizes are relative to a 1080-line screen. At 720 lines the scale is 0.667.
-            float scale = (float)port.Height / 1080.0f;
+            float scale = port.Height / 1080.0f;
             int wid = (int)(scale * _startImage.Width);
             int left = (port.Width - wid) / 2;
             _spriteBatch.Begin();
@@ -1491,7 +1491,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             int yOffset = location.Top;
             // The bar's width fits the rectangle. Height scales by the same factor, so the given
             // height is ignored.
-            float scaleMark = (float)location.Width / (float)_candyCane.Width;
+            float scaleMark = (float)location.Width / _candyCane.Width;
             spriteBatch.Draw(DummyTexture, new Rectangle(xOffset - 2, yOffset - 2, (int)(_candyCane.Width * scaleMark) + 4, (int)(_candyCane.Height * scaleMark) + 4), Color.White);
             spriteBatch.Draw(DummyTexture, new Rectangle(xOffset, yOffset, (int)(_candyCane.Width * scaleMark), (int)(_candyCane.Height * scaleMark)), Color.Black);
 
@@ -1511,9 +1511,8 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
             GraphicsDevice.Clear(Color.Black);
             Viewport port = GraphicsDevice.Viewport;
-            Rectangle safe = port.TitleSafeArea;
 
-            float scale = (float)port.Height / 1080.0f;
+            float scale = port.Height / 1080.0f;
 
             SpriteBatch.Begin();
 
@@ -2147,8 +2146,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             {
                 ItemConsumedMessage consumer = (ItemConsumedMessage)message;
                 GameItemEntity item = null;
-                PlayerEntity player = entity;
-                int lvl = player.PlayerLevel;
+                int lvl = entity.PlayerLevel;
 
                 if (consumer.Consumed)
                 {
@@ -2174,12 +2172,12 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     }
                 }
                 // A level change caused by the item triggers the level-up message and new gun.
-                if (player.PlayerLevel == lvl)
+                if (entity.PlayerLevel == lvl)
                 {
                     return;
                 }
 
-                DoLevelUp(player);
+                DoLevelUp(entity);
             }
             else if (message is ItemCreatedMessage)
             {

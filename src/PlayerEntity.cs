@@ -437,7 +437,6 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             float walkMag = Math.Abs(walkAmount);
             float strafeMag = Math.Abs(strafeAmount);
             float magnitude=Math.Max(walkMag,strafeMag);
-            string name = PlayerName;
             _isRunning = false;
             int airIndex=CurrentAnimations.IndexOf(AnimationID.GrenadeWait);
             _snowBall.Visible = !CurrentAnimations.Contains(AnimationID.GrenadeThrow);
@@ -717,7 +716,6 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     Jump();
                 }
                 Angle mouseRotationRate = Angle.FromDegrees(180.0f);
-                float f = 1.0f;
                 // Squaring the stick while keeping its sign gives fine control near the centre.
                 // Full deflection turns 180 degrees per second.
                 LocalRotation = LocalRotation*
@@ -726,7 +724,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                     mouseRotationRate.Radians * gameTime.ElapsedGameTime.TotalSeconds));
                 // torsoPitch is kept in [0,1] and mapped linearly onto -80..80 degrees of gimbal
                 // rotation, so 0.5 is level.
-                torsoPitch += f * pitchValue * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                torsoPitch += pitchValue * (float)gameTime.ElapsedGameTime.TotalSeconds;
                 torsoPitch = Math.Max(0, torsoPitch);
                 torsoPitch = Math.Min(1, torsoPitch);
 

@@ -320,7 +320,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
                 int pointDif = nextLevelRequirement - _game._player.Stats.TotalPoints;
 
                 // percent is the filled fraction of the candy-cane bar drawn further down.
-                percent = 1 - (float)pointDif / (float)levelDif;
+                percent = 1 - (float)pointDif / levelDif;
 
                 string pointDifString = " " + pointDif;
 
@@ -501,7 +501,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
                         {
                             int width = (int)(multiplier * _purchaseSign.Width);
                             int height = (int)(multiplier * _purchaseSign.Height);
-                            spriteBatch.Draw(_purchaseSign, new Rectangle((int)(center.X - width / 2), (int)(titleSafeArea.Bottom - (_UIFont.LineSpacing + height)), width, height), Color.White);
+                            spriteBatch.Draw(_purchaseSign, new Rectangle((int)(center.X - width / 2), titleSafeArea.Bottom - (_UIFont.LineSpacing + height), width, height), Color.White);
                         }
                         else
                         {
@@ -513,7 +513,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight.Screens
 
                     // Crosshair square is 1/40 of the viewport width, shown only in the
                     // third-person camera.
-                    int halfWidth = viewport.Width / 40; ;
+                    int halfWidth = viewport.Width / 40;
 
                     if (_game._gameScreen.Scene.ActiveCamera == _game._player.Camera3rdPerson)
                     {
