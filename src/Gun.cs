@@ -291,9 +291,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                 world = world * Matrix.CreateRotationY((float)(_rand.GetNextValue(-1f, 1f) * Accuracy.Radians * speedMult * Owner.AccuracyMult / 2f));
                 ballDir = Vector3.TransformNormal(ballDir, world);
 
-                ball.PaintballPhysics.LocalVelocity = ballDir * ProjectileSpeed;
+                ball.SnowballPhysics.LocalVelocity = ballDir * ProjectileSpeed;
 
-                ball.PaintballPhysics.WorldAcceleration = BasicPhysics.Gravity;
+                ball.SnowballPhysics.WorldAcceleration = BasicPhysics.Gravity;
 
                 ball.LocalScale = new Vector3(3f, 3f, 3f);
             }

@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework.Net;
 namespace DRARAVAN.Games.AvatarSnowballFight
 {
     /// <summary>
-    /// Represents a paintball projectile fired by an avatar
+    /// Represents a snowball projectile fired by an avatar
     /// </summary>
     public class SnowBall : ModelEntity
     {
@@ -34,9 +34,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         /// </summary>
         private bool _noCollideFrame;
         /// <summary>
-        /// the physics for the paint ball
+        /// the physics for the snowball
         /// </summary>
-        public BasicPhysics PaintballPhysics { get { return (BasicPhysics)Physics; } }
+        public BasicPhysics SnowballPhysics { get { return (BasicPhysics)Physics; } }
         /// <summary>
         /// The last position of the snowball for continuous collsion detection
         /// </summary>
@@ -46,7 +46,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         /// </summary>
         PlayerEntity _shooter;
         /// <summary>
-        /// color of the paintball, based on player level
+        /// color of the snowball, based on player level
         /// </summary>
         Color _color;
         /// <summary>
@@ -105,7 +105,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
 
         /// <summary>
-        /// Called when a paintball updates
+        /// Called when a snowball updates
         /// </summary>
         /// <param name="gameTime"></param>
         protected override void OnUpdate(GameTime gameTime)
@@ -170,7 +170,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             p2.Emitting = true;
             // Splash and hit effects face back along the reflected direction, away from the
             // surface.
-            Vector3 reflection =Vector3.Reflect(PaintballPhysics.WorldVelocity, collsionPlane.Normal);
+            Vector3 reflection =Vector3.Reflect(SnowballPhysics.WorldVelocity, collsionPlane.Normal);
             reflection.Normalize();
 
 
@@ -196,7 +196,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             {
                 //bounce
                 LocalPosition = _lastPosition;
-                PaintballPhysics.Reflect(collsionPlane.Normal,1);
+                SnowballPhysics.Reflect(collsionPlane.Normal,1);
                 // Set after a bounce, so the next collision pass is skipped.
                 _noCollideFrame = true;
 
@@ -210,7 +210,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _trailEmmiter.Emitting = false;
             // The velocity is zeroed so the ball stops at the impact point while it leaves the
             // scene.
-            PaintballPhysics.WorldVelocity = new Vector3(0, 0, 0);
+            SnowballPhysics.WorldVelocity = new Vector3(0, 0, 0);
             // The splat plays only within 10 units of the local player, since 100 is the squared
             // distance, and not for the local player's own balls.
             if (Vector3.DistanceSquared(AvatarSnowballFightGame.Instance._player.LocalPosition, LocalPosition) < 100 && _shooter != AvatarSnowballFightGame.Instance._player)
@@ -238,7 +238,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
 
         }
         /// <summary>
-        /// Gets the color of a paintball from the level of the player
+        /// Gets the color of a snowball from the level of the player
         /// </summary>
         /// <param name="level">Level of the player</param>
         /// <returns></returns>
@@ -271,7 +271,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
             _trailEmmiter.SetInitalPosition(position);
         }
         /// <summary>
-        /// Creates a new paintball for a give player
+        /// Creates a new snowball for a give player
         /// </summary>
         /// <param name="shooter">The player</param>
         /// <returns></returns>
@@ -298,9 +298,9 @@ namespace DRARAVAN.Games.AvatarSnowballFight
                 }
             }
             // A new ball joins the pool and stays there for good.
-            SnowBall newPaintBall = new SnowBall(shooter, color);
-            _garbage.Add(newPaintBall);
-            return newPaintBall;
+            SnowBall newSnowBall = new SnowBall(shooter, color);
+            _garbage.Add(newSnowBall);
+            return newSnowBall;
         }
         /// <summary>
         /// Indicates if this is the first update of a snow ball
@@ -310,7 +310,7 @@ namespace DRARAVAN.Games.AvatarSnowballFight
         private List<DRARAVAN.Drawing.Drawing2D.Polygon2D.IntersectionData> intersections  = new List<Polygon2D.IntersectionData>();
         private List<Polygon2D> colPolys = new List<Polygon2D>();
         /// <summary>
-        /// Sepcial resolving function for paint balls.
+        /// Sepcial resolving function for snowballs.
         /// </summary>
         /// <param name="collidees"></param>
         /// <param name="dt"></param>

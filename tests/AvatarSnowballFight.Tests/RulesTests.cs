@@ -153,7 +153,7 @@ namespace AvatarSnowballFight.Tests
             _f.Frames(1);
             _f.Hold(new GamePadState());
             SnowBall ball = G._gameScreen.Scene.Children.OfType<SnowBall>().Except(before).First();
-            Vector3 ahead = ball.LocalPosition + ball.PaintballPhysics.LocalVelocity * 0.1f;
+            Vector3 ahead = ball.LocalPosition + ball.SnowballPhysics.LocalVelocity * 0.1f;
             target.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
             return ball;
         }
@@ -260,19 +260,19 @@ namespace AvatarSnowballFight.Tests
             int points = G._player.Points;
             other.GiveShieldPowerUp();
             SnowBall ball = Throw(other);
-            Vector3 thrown = ball.PaintballPhysics.LocalVelocity;
-            for (int i = 0; i < 8 && Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) > 0; i++)
+            Vector3 thrown = ball.SnowballPhysics.LocalVelocity;
+            for (int i = 0; i < 8 && Vector3.Dot(thrown, ball.SnowballPhysics.LocalVelocity) > 0; i++)
             {
                 _f.Frames(1);
             }
-            Assert.True(Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) < 0);
+            Assert.True(Vector3.Dot(thrown, ball.SnowballPhysics.LocalVelocity) < 0);
             // The frame after a bounce checks no hits, so the shield just ahead on the way back doesn't turn the ball again yet.
-            Vector3 back = ball.PaintballPhysics.LocalVelocity;
+            Vector3 back = ball.SnowballPhysics.LocalVelocity;
             back.Y = 0;
             Vector3 ahead = ball.LocalPosition + Vector3.Normalize(back) * 0.8f;
             other.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
             _f.Frames(1);
-            Assert.True(Vector3.Dot(thrown, ball.PaintballPhysics.LocalVelocity) < 0);
+            Assert.True(Vector3.Dot(thrown, ball.SnowballPhysics.LocalVelocity) < 0);
             _f.Frames(7);
             Assert.True(other.IsActive);
             Assert.True(other.HasShieldPowerUp);

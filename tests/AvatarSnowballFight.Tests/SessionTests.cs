@@ -52,7 +52,7 @@ namespace AvatarSnowballFight.Tests
             _f.Frames(1);
             _f.Hold(new GamePadState());
             SnowBall ball = Assert.Single(G._gameScreen.Scene.Children.OfType<SnowBall>());
-            Vector3 ahead = ball.LocalPosition + ball.PaintballPhysics.LocalVelocity * 0.1f;
+            Vector3 ahead = ball.LocalPosition + ball.SnowballPhysics.LocalVelocity * 0.1f;
             dummy.LocalPosition = new Vector3(ahead.X, 0, ahead.Z);
             int id = dummy.ID, down = G._player.Stats.TargetsDown;
             for (int i = 0; i < 15 && G._environment._gameItems.ContainsKey(id); i++)

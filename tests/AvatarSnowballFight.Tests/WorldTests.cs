@@ -177,8 +177,8 @@ namespace AvatarSnowballFight.Tests
                 Hold(0, 0, 0, 0, 1);
                 _f.Frames(1);
                 SnowBall ball = Scene.Children.OfType<SnowBall>().Last();
-                Assert.InRange(ball.PaintballPhysics.WorldVelocity.Length(), gun.ProjectileSpeed - 0.5f, gun.ProjectileSpeed + 0.5f);
-                directions[i] = Vector3.Normalize(ball.PaintballPhysics.WorldVelocity);
+                Assert.InRange(ball.SnowballPhysics.WorldVelocity.Length(), gun.ProjectileSpeed - 0.5f, gun.ProjectileSpeed + 0.5f);
+                directions[i] = Vector3.Normalize(ball.SnowballPhysics.WorldVelocity);
                 float off = (float)Math.Acos(Math.Min(1, Vector3.Dot(directions[i], Vector3.Normalize(target - ball.WorldPosition))));
                 Assert.True(off <= gun.Accuracy.Radians * 1.5f + 0.02f);
                 // Held or pressed again within the fire rate, the trigger throws nothing more.
